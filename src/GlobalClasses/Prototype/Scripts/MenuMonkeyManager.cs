@@ -1,0 +1,6 @@
+using UnityEngine;
+
+namespace Prototype {
+  public class MenuMonkeyManager : MonoBehaviour {
+  }
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+public class RankingPanel : MonoBehaviour
+{
+	public Text placement;
+	public Text playerName;
+	public Text statisticNumber;
+	public Image panelImage;
+}
