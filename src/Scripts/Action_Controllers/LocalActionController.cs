@@ -39,7 +39,7 @@ namespace Prototype
 				playerManager.RotationPivot.forward = aim;
 				alreadyShot = false;
 
-				if(playerManager.weaponActionType == PlayerManagerBase.WeaponActionType.ShootContinuos)
+				if(playerManager.weaponActionType == PlayerManagerBase.WeaponActionType.ShootWhileAiming)
 				{
 					playerManager.myWeapon.Shot ();
 				}

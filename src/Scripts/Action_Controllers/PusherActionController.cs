@@ -20,7 +20,7 @@ namespace Prototype
 				playerManager.myWeapon.Draw();
 				playerManager.RotationPivot.forward = aim;
 				alreadyShot = false;
-				if (playerManager.weaponActionType == PlayerManagerBase.WeaponActionType.ShootContinuos)
+				if (playerManager.weaponActionType == PlayerManagerBase.WeaponActionType.ShootWhileAiming)
 				{
 					shooting = true;
 					playerManager.myWeapon.Shot();

@@ -853,7 +853,7 @@ namespace Prototype
             return log;
         }
 
-        public void AddCurrencyToServer(CurrencyId currencyId, int value, Action<bool> callback)
+        public void AddCurrencyToServer(CurrencyId currencyId, int value, Action<bool> callback = null)
         {
             var request = new AddUserVirtualCurrencyRequest();
             request.VirtualCurrency = currencyId.ToString();
