@@ -54,6 +54,10 @@ namespace PlayFab
 
         static void Answer<T>(bool needsLogin, Func<T> work, Action<T> done, Action<PlayFabError> fail)
         {
+            if (!Host.Answering)
+            {
+                return;
+            }
             Engine.Later(() =>
             {
                 T result;

@@ -1,5 +1,5 @@
 // Stand-in for the PlayFab service behind the PlayFab Unity SDK: an in-memory title (accounts, catalog, stores) that
-// PlayFabClientAPI works on, and the host's small API to fill the title, reach the service or not, and look into accounts.
+// PlayFabClientAPI works on, and the host's small API to fill the title, reach the service or not (or leave calls unanswered), and look into accounts.
 using System.Collections.Generic;
 using PlayFab.ClientModels;
 using UnityEngine;
@@ -18,7 +18,7 @@ namespace PlayFab
             internal readonly HashSet<string> PrivateKeys = new HashSet<string>();
         }
 
-        public static bool Reachable = true;
+        public static bool Reachable = true, Answering = true;
         internal static Account Current;
         internal static readonly List<Account> Accounts = new List<Account>();
         internal static readonly List<CatalogItem> Catalog = new List<CatalogItem>();
@@ -28,7 +28,7 @@ namespace PlayFab
         {
             Engine.Resetting += () =>
             {
-                Reachable = true;
+                Reachable = Answering = true;
                 Current = null;
                 Accounts.Clear();
                 Catalog.Clear();

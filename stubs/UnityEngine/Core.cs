@@ -297,7 +297,7 @@ namespace UnityEngine
                 {
                     bool serialized = t.Assembly == engine
                         ? f.DeclaringType != typeof(Component) && f.DeclaringType != typeof(Transform) || f.Name.StartsWith("local")
-                        : (f.IsPublic || f.IsDefined(typeof(SerializeField), false)) && !f.IsNotSerialized && !f.IsInitOnly;
+                        : (f.IsPublic || f.IsDefined(typeof(SerializeField), false)) && (f.Attributes & FieldAttributes.NotSerialized) == 0 && !f.IsInitOnly;
                     if (!serialized) continue;
                     object value = f.GetValue(from);
                     if (Copyable(value, map, out object copy)) f.SetValue(to, copy);

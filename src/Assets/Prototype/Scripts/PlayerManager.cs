@@ -652,4 +652,568 @@ namespace Prototype
         }
         #endregion
     }
+
+    public class PlayerManager : PlayerManagerBase, IPunObservable
+    {
+        public static bool inGame = false;
+        public static bool onTutorial = false;
+        public static int tutorialStatus = 0;
+
+        #region COMPONENTS
+
+        [Header("Configurações da câmera")]
+        public Camera playerCamera;
+        public Transform cameraPosition;
+        public Transform killPanelContainer;
+        #endregion
+
+        public int playerBrains = 0;
+
+        private int lifeKills = 0;
+        private float playTime = 0.0f;
+
+        // The own player of this client: the offline player or the one this client owns, never a bot
+        private bool OwnPlayer
+        {
+            get
+            {
+                return !isBot && (photonView.owner == null || photonView.isMine);
+            }
+        }
+
+        #region UNITY LIFETIME
+
+        void Start()
+        {
+            controller = GetComponent<CharacterController>();
+            myWeapon = GetComponent<Weapon>();
+
+            if (MEM == null)
+            {
+                MEM = GetComponentInChildren<MonkeyEquipmentManager>();
+            }
+            if (MEM != null)
+            {
+                MEM.playerManager = this;
+            }
+
+            if (OwnPlayer)
+            {
+                #region Itens equipados
+
+                for (int i = 0; i < 7; i++)
+                {
+                    itemIds[i] = int.Parse(BackendFacade.Instance.inventoryManager.equippedItems[(InventoryManager.SlotId)(i + 1)].Split('_')[1]);
+                }
+
+                #endregion
+            }
+
+            if (photonView.owner == null)
+            {
+                if (OwnPlayer && !string.IsNullOrEmpty(BackendFacade.Instance.inventoryManager.FavName))
+                {
+                    playerName = BackendFacade.Instance.inventoryManager.FavName;
+                }
+
+                RPCAssembleMonkey(itemIds);
+            }
+            else
+            {
+                if (!isBot)
+                {
+                    if (photonView.owner.NickName != string.Empty)
+                    {
+                        playerName = photonView.owner.NickName;
+                    }
+                    else
+                    {
+                        playerName = "Cézar " + photonView.ownerId;
+                    }
+                }
+
+                if (photonView.isMine)
+                {
+                    photonView.RPC("RPCAssembleMonkey", PhotonTargets.AllBufferedViaServer, itemIds);
+                }
+            }
+
+            if (playerNameUI)
+            {
+                playerNameUI.text = playerName;
+            }
+
+            if (playerCamera != null)
+            {
+                SetCamera();
+            }
+
+            if (OwnPlayer && RespawnScreenPrefab)
+            {
+                RespawnScreen = Instantiate(RespawnScreenPrefab);
+                RespawnScreen.SetActive(false);
+                RespawnScreen.GetComponent<DeathPanelManager>().playerManager = this;
+            }
+
+            if (photonView.owner != null && !photonView.isMine)
+            {
+                GetComponent<RemoteActionController>().enabled = true;
+            }
+            else if (isBot)
+            {
+                GetComponent<BotActionController>().enabled = true;
+            }
+            else
+            {
+                GetComponent<LocalActionController>().enabled = true;
+            }
+
+            UpdateLifeBar();
+            initialized = true;
+
+            Debug.Log("[PlayerManager] " + playerName + " criado" + (isBot ? " (bot)." : "."));
+        }
+
+        void Update()
+        {
+            if (initialized && m_alive && OwnPlayer)
+            {
+                playTime += Time.deltaTime;
+            }
+        }
+        #endregion
+
+        public void SetCamera()
+        {
+            playerCamera.transform.parent = cameraPosition;
+            playerCamera.transform.localPosition = new Vector3(0f, 0f, 0f);
+            playerCamera.transform.localEulerAngles = new Vector3(0f, 0f, 0f);
+        }
+
+        #region MODEL
+
+        [PunRPC]
+        public void RPCAssembleMonkey(int[] itemIds)
+        {
+            if (MEM == null)
+            {
+                InstantiateModel(itemIds[6], itemIds);
+            }
+        }
+
+        // Replaces the shown monkey by the special model dressed with the given items (the shop's preview too)
+        public void InstantiateModel(int special, int[] itemIds)
+        {
+            if (MEM != null)
+            {
+                Destroy(MEM.gameObject);
+            }
+
+            GameObject equipment = Instantiate(Resources.Load("SpecialEquipment/" + special) as GameObject, RotationPivot.position, RotationPivot.rotation) as GameObject;
+            equipment.transform.parent = RotationPivot;
+            equipment.transform.localScale = new Vector3(1f, 1f, 1f);
+
+            animator = equipment.GetComponent<Animator>();
+
+            MEM = equipment.GetComponent<MonkeyEquipmentManager>();
+            MEM.playerManager = this;
+            MEM.NetworkAssemble(itemIds);
+        }
+
+        public IEnumerator IdleAction()
+        {
+            Debug.Log("[PlayerManager] " + playerName + " parado há 10 segundos.");
+            animator.SetBool("Idle", true);
+            bodyAnimator.SetBool("Idle", true);
+            yield break;
+        }
+
+        public IEnumerator IdleCancel()
+        {
+            animator.SetBool("Idle", false);
+            bodyAnimator.SetBool("Idle", false);
+            yield break;
+        }
+
+        #endregion
+
+        #region BOTS
+
+        // Makes a monkey instantiated online by this client act as a fill bot on every client
+        public void BotSetup()
+        {
+            photonView.RPC("RPCBotSetup", PhotonTargets.AllBufferedViaServer);
+        }
+
+        [PunRPC]
+        public void RPCBotSetup()
+        {
+            isBot = true;
+            playerName = "Cézar " + photonView.viewID;
+            if (playerNameUI)
+            {
+                playerNameUI.text = playerName;
+            }
+            if (photonView.isMine)
+            {
+                GetComponent<BotActionController>().enabled = true;
+            }
+        }
+
+        #endregion
+
+        #region LIFE
+
+        public void LifeRefill()
+        {
+            m_playerLife = m_maxPlayerLife;
+            UpdateLifeBar();
+
+            if (OwnPlayer)
+            {
+                BackendFacade.Instance.inventoryManager.HealthRefills++;
+            }
+        }
+
+        public void SetMaxLife(int maxLife)
+        {
+            m_maxPlayerLife = maxLife;
+            if (m_playerLife > m_maxPlayerLife)
+            {
+                m_playerLife = m_maxPlayerLife;
+            }
+            UpdateLifeBar();
+        }
+
+        public void UpdateLifeBar()
+        {
+            if (lifeBar)
+            {
+                lifeBar.fillAmount = (float)m_playerLife / m_maxPlayerLife;
+            }
+        }
+
+        #endregion
+
+        #region WEAPON & BRAINS
+
+        public void WeaponChange(WeaponType weapon)
+        {
+            if (initialized && weapon != currentWeapon && OwnPlayer)
+            {
+                BackendFacade.Instance.inventoryManager.WeaponChanges++;
+            }
+            currentWeapon = weapon;
+            Debug.Log("[PlayerManager] " + playerName + " trocou de arma: " + weapon);
+            UpdateScores();
+        }
+
+        public void GetBrain()
+        {
+            if (photonView.owner != null)
+            {
+                photonView.RPC("RPCGetBrain", PhotonTargets.All);
+            }
+            else
+            {
+                RPCGetBrain();
+            }
+        }
+
+        [PunRPC]
+        public void RPCGetBrain()
+        {
+            playerBrains++;
+            GhostBrainManager brains = GetComponentInChildren<GhostBrainManager>();
+            if (brains)
+            {
+                brains.AddBrain();
+            }
+            UpdateScores();
+        }
+
+        private void UpdateScores()
+        {
+            if (GameManager.Instance)
+            {
+                GameManager.Instance.StartCoroutine(GameManager.Instance.UpdateScoreTable());
+            }
+        }
+
+        #endregion
+
+        #region NETWORK TAKEHIT
+
+        public override void TakeHit(WeaponType weapon, Transform attacker, int damage = 10)
+        {
+            if (photonView.owner != null)
+            {
+                int attackerID = int.MaxValue;
+                if (attacker != null && attacker.gameObject.GetPhotonView() != null)
+                {
+                    attackerID = attacker.gameObject.GetPhotonView().viewID;
+                }
+                photonView.RPC("RPCLifeDamage", PhotonTargets.All, weapon, attackerID, damage);
+            }
+            else
+            {
+                LifeDamage(weapon, attacker, damage);
+            }
+        }
+
+        public override void VerifyHit(PhotonPlayer target, WeaponType weaponType, int attackerId, int damage, float xPos, float zPos)
+        {
+            if (m_alive && PhotonView.Find(attackerId) != null)
+            {
+                photonView.RPC("RPCLifeDamage", PhotonTargets.All, weaponType, attackerId, damage);
+            }
+        }
+
+        [PunRPC]
+        public void RPCLifeDamage(WeaponType weapon, int attackerID, int damage = 10)
+        {
+            PhotonView attackerView = attackerID != int.MaxValue ? PhotonView.Find(attackerID) : null;
+            LifeDamage(weapon, attackerView != null ? attackerView.transform : null, damage);
+        }
+
+        // Fire beats Punch, Punch beats Water, Water beats Fire; Brain (traps, lasers) is plain
+        private static bool Beats(WeaponType winner, WeaponType loser)
+        {
+            return (winner == WeaponType.Fire && loser == WeaponType.Punch) ||
+                   (winner == WeaponType.Punch && loser == WeaponType.Water) ||
+                   (winner == WeaponType.Water && loser == WeaponType.Fire);
+        }
+
+        private void LifeDamage(WeaponType weapon, Transform attacker, int damage)
+        {
+            if (!m_alive)
+            {
+                return;
+            }
+
+            if (Beats(weapon, currentWeapon))
+            {
+                damage *= 2;
+            }
+            else if (Beats(currentWeapon, weapon))
+            {
+                damage /= 2;
+            }
+
+            m_playerLife -= damage;
+            if (m_playerLife < 0)
+            {
+                m_playerLife = 0;
+            }
+            UpdateLifeBar();
+
+            PlayerManager killer = attacker != null ? attacker.GetComponent<PlayerManager>() : null;
+            if (weapon != WeaponType.Brain)
+            {
+                if (OwnPlayer)
+                {
+                    BackendFacade.Instance.inventoryManager.ShotsTaken++;
+                }
+                if (killer != null && killer.OwnPlayer)
+                {
+                    BackendFacade.Instance.inventoryManager.ShotsHit++;
+                }
+            }
+
+            if (m_playerLife <= 0)
+            {
+                PlayerDeath(weapon, killer);
+            }
+        }
+
+        #endregion
+
+        #region DEATH & RESPAWN
+
+        private void PlayerDeath(WeaponType weapon, PlayerManager killer)
+        {
+            m_alive = false;
+            Debug.Log("[PlayerManager] " + playerName + " morreu" + (killer != null ? " (" + killer.playerName + ")." : "."));
+
+            GhostBrainManager brains = GetComponentInChildren<GhostBrainManager>();
+            if (brains)
+            {
+                brains.LoseBrains();
+            }
+            playerBrains = 0;
+
+            rotationPivot.gameObject.SetActive(false);
+            if (lifePivot)
+            {
+                lifePivot.gameObject.SetActive(false);
+            }
+
+            if (killer != null && killer != this)
+            {
+                killer.lifeKills++;
+                if (killer.OwnPlayer)
+                {
+                    BackendFacade.Instance.inventoryManager.PlayerKills++;
+                    BackendFacade.Instance.inventoryManager.KillsWeekly++;
+                    killer.SaveStatistics();
+                }
+            }
+
+            if (OwnPlayer)
+            {
+                if (weapon == WeaponType.Brain)
+                {
+                    BackendFacade.Instance.inventoryManager.LaserDeaths++;
+                }
+                else
+                {
+                    BackendFacade.Instance.inventoryManager.ShotDeaths++;
+                }
+
+                if (GameManager.Instance)
+                {
+                    GameManager.Instance.OnPlayerDied();
+                }
+                ShowDeathScreen(killer);
+            }
+            else if (onTutorial)
+            {
+                tutorialStatus++;
+            }
+
+            UpdateScores();
+
+            if (isBot && BotPool.Instance && transform.parent == BotPool.Instance.transform)
+            {
+                BotPool.Instance.PoolDestroy(this);
+            }
+        }
+
+        // Lógica dos placards :)
+        private void ShowDeathScreen(PlayerManager killer)
+        {
+            int coins = lifeKills * 10;
+            int experience = 5 + lifeKills * 5;
+
+            DeathPanelManager panel = RespawnScreen.GetComponent<DeathPanelManager>();
+            panel.prevExp = BackendFacade.Instance.inventoryManager.Experience;
+            panel.prevLevel = BackendFacade.Instance.inventoryManager.PlayerLevel;
+            panel.playerKills = lifeKills;
+            panel.receivedCoins = coins;
+            panel.receivedExp = experience;
+
+            if (coins > 0)
+            {
+                BackendFacade.Instance.inventoryManager.AddCurrencyToServer(InventoryManager.CurrencyId.CO, coins, null);
+            }
+            BackendFacade.Instance.inventoryManager.Experience += experience;
+            SaveStatistics();
+
+            panel.killerInfo.color = new Color32(255, 109, 0, 255);
+            if (LeanLocalization.CurrentLanguage == "Portuguese")
+            {
+                panel.killerInfo.text = killer != null ? "Eliminado por " + killer.playerName : "Você foi eliminado!";
+            }
+            else
+            {
+                panel.killerInfo.text = killer != null ? "Eliminated by " + killer.playerName : "You were eliminated!";
+            }
+
+            RespawnScreen.SetActive(true);
+            panel.StartCoroutine(panel.DPMAnim());
+        }
+
+        // Moves the walked distance and the play time to the inventory and saves it
+        private void SaveStatistics()
+        {
+            BackendFacade.Instance.inventoryManager.DistanceWalked += (int)distanceWalked;
+            distanceWalked -= (int)distanceWalked;
+            BackendFacade.Instance.inventoryManager.PlayTime += (int)playTime;
+            playTime -= (int)playTime;
+            BackendFacade.Instance.inventoryManager.Save();
+        }
+
+        public void Respawn()
+        {
+            RespawnScreen.SetActive(false);
+            if (GameManager.Instance)
+            {
+                GameManager.Instance.StickRig.SetActive(true);
+            }
+            StartCoroutine(RespawnPlayer(0));
+        }
+
+        public IEnumerator RespawnPlayer(int delay)
+        {
+            yield return new WaitForSeconds(delay);
+
+            float rand = Random.value;
+            bool randX = rand <= 0.5f;
+            bool randZ = rand >= 0.25f && rand <= 0.75f;
+
+            float randomPosX = Random.Range(0f, 35f);
+            float randomPosZ = Random.Range(0f, 35f);
+            if (randomPosX < 15 && randomPosZ < 15)
+            {
+                if (Random.value > 0.5f)
+                {
+                    randomPosX = Random.Range(15f, 35f);
+                }
+                else
+                {
+                    randomPosZ = Random.Range(15f, 35f);
+                }
+            }
+
+            transform.position = new Vector3(randomPosX * (randX ? 1 : -1), 0, randomPosZ * (randZ ? 1 : -1));
+
+            m_playerLife = m_maxPlayerLife;
+            m_alive = true;
+            lifeKills = 0;
+            rotationPivot.gameObject.SetActive(true);
+            if (lifePivot)
+            {
+                lifePivot.gameObject.SetActive(true);
+            }
+            UpdateLifeBar();
+            UpdateScores();
+
+            Debug.Log("[PlayerManager] " + playerName + " renasceu em " + transform.position);
+        }
+
+        #endregion
+
+        #region NETWORK SERIALIZE
+
+        public void OnPhotonSerializeView(PhotonStream stream, PhotonMessageInfo info)
+        {
+            if (stream.isWriting)
+            {
+                //We own this player: send the others our data
+                stream.SendNext(transform.position);
+                stream.SendNext(animator != null && animator.GetBool("isRunning"));
+                stream.SendNext(animator != null && animator.GetBool("Aiming"));
+                stream.SendNext(rotationPivot.eulerAngles.y);
+                stream.SendNext((int)currentWeapon);
+            }
+            else
+            {
+                //Network player, receive data
+                currentPosition = (Vector3)stream.ReceiveNext();
+                isMoving = (bool)stream.ReceiveNext();
+                isAiming = (bool)stream.ReceiveNext();
+                currentRotation = (float)stream.ReceiveNext();
+                currentWeapon = (WeaponType)(int)stream.ReceiveNext();
+
+                if (animator != null && bodyAnimator != null)
+                {
+                    animator.SetBool("isRunning", isMoving);
+                    bodyAnimator.SetBool("isRunning", isMoving);
+                    animator.SetBool("Aiming", isAiming);
+                    bodyAnimator.SetBool("Aiming", isAiming);
+                }
+            }
+        }
+        #endregion
+    }
 }

@@ -272,6 +272,7 @@ public class StartMenuManager : MonoBehaviour
 
             if (!initialized)
             {
+                initialized = true;
                 CheckLevelUp();
             }
             else
@@ -279,8 +280,6 @@ public class StartMenuManager : MonoBehaviour
                 player.GetComponentInChildren<MonkeyEquipmentManager>().Assemble(false);
                 fadingEffect.Init();
             }
-
-            initialized = true;
         });
     }
 

@@ -428,7 +428,6 @@ namespace Prototype
 
             Debug.LogError("Error loading data from cloud, check if you're logged into Playfab");
             LocalLoad(callbackAfterLoad);
-            callbackAfterLoad?.Invoke();
             return true;
         }
 
