@@ -456,7 +456,7 @@ namespace Prototype
 
         }
 
-        public void SetCamera()
+        private void SetCamera()
         {
             playerCamera.transform.parent = cameraPosition;
             playerCamera.transform.localPosition = new Vector3(0f, 0f, 0f);
@@ -734,6 +734,7 @@ namespace Prototype
 
                 if (photonView.isMine)
                 {
+                    RPCAssembleMonkey(itemIds);
                     photonView.RPC("RPCAssembleMonkey", PhotonTargets.AllBufferedViaServer, itemIds);
                 }
             }
@@ -783,7 +784,7 @@ namespace Prototype
         }
         #endregion
 
-        public void SetCamera()
+        private void SetCamera()
         {
             playerCamera.transform.parent = cameraPosition;
             playerCamera.transform.localPosition = new Vector3(0f, 0f, 0f);
