@@ -33,7 +33,7 @@ namespace Example
         public static bool MenuShown()
         {
             StartMenuManager m = MenuManager;
-            return m != null && !m.fadingEffect.gameObject.activeSelf && m.player.GetComponentInChildren<MonkeyEquipmentManager>() != null;
+            return m != null && !m.fadingEffect.gameObject.activeSelf && m.player.GetComponentInChildren<MonkeyEquipmentManager>().bodySlot.childCount > 0;
         }
 
         public static void Login()
@@ -53,7 +53,6 @@ namespace Example
         public static void Menu()
         {
             GameObject player = Player();
-            new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
             Transform canvas = new GameObject("MenuCanvas").transform;
             var m = new GameObject("StartMenuManager").AddComponent<StartMenuManager>();
             m.player = player;
@@ -113,7 +112,7 @@ namespace Example
             fade.stickRig.SetActive(false);
         }
 
-        // The menu monkey: PlayerManager (not in game) dresses it from the inventory under its "Base".
+        // The menu monkey, placed in the scene undressed: StartMenuManager dresses it once the inventory has loaded.
         static GameObject Player()
         {
             var player = new GameObject("Player") { tag = "Player" };
@@ -122,9 +121,8 @@ namespace Example
             var pm = player.AddComponent<PlayerManager>();
             pm.canShoot = false;
             pm.rotationPivot = Art.Child(player, "Base");
-            pm.lifeBG = Ui<Image>(pm.transform, "LifeBG");
-            pm.lifeBG.gameObject.AddComponent<RectTransform>();
-            pm.lifeBG.gameObject.AddComponent<LifebarAlignment>();
+            var monkey = (GameObject)UnityEngine.Object.Instantiate(Resources.Load("SpecialEquipment/0"), pm.rotationPivot);
+            pm.animator = pm.bodyAnimator = monkey.GetComponent<Animator>();
             player.AddComponent<LocalActionController>().enabled = false;
             return player;
         }

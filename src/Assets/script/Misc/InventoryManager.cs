@@ -1053,6 +1053,7 @@ namespace Prototype
                 {
                     BackendFacade.Instance.Log("InventoryManager.GetRanking", error.GenerateErrorReport(), true);
                     BackendFacade.Instance.Log("InventoryManager.GetRanking", "ERRO ao receber o ranking de " + statisticName + ".");
+                    callbackAfterError?.Invoke();
                 }
                 );
             }
@@ -1107,6 +1108,7 @@ namespace Prototype
                 {
                     BackendFacade.Instance.Log("InventoryManager.GetRanking", error.GenerateErrorReport(), true);
                     BackendFacade.Instance.Log("InventoryManager.GetRanking", "ERRO ao receber o ranking de " + statisticName + ".");
+                    callbackAfterError?.Invoke();
                 }
                 );
             }
