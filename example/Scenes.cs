@@ -135,6 +135,7 @@ namespace Example
             p.tutorialOrder = order;
             p.targetPosition = new Vector3(65f, 0f, -175f);
             p.fading = fade;
+            p.GetComponent<AudioSource>().clip = new AudioClip("PortalSound", 1f);
             Trigger(p, at);
             return p;
         }

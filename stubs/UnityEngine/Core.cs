@@ -271,7 +271,6 @@ namespace UnityEngine
         static GameObject Copy(GameObject source, Dictionary<Object, Object> map, List<GameObject> created)
         {
             var go = new GameObject(source.name, false) { tag = source.tag, layer = source.layer };
-            if (!source.activeSelf) go.SetActive(false);
             map[source] = go;
             created.Add(go);
             foreach (var c in source.components.Where(c => !c.destroyed))
@@ -280,6 +279,7 @@ namespace UnityEngine
                 go.Attach(copy);
                 map[c] = copy;
             }
+            if (!source.activeSelf) go.SetActive(false);
             foreach (Transform child in source.transform)
             {
                 Copy(child.gameObject, map, created).transform.SetParent(go.transform, false);

@@ -37,7 +37,7 @@ namespace UnityEngine
 
         public static void Reset()
         {
-            foreach (var go in objects.ToList()) go.destroyed = true;
+            foreach (var go in objects.ToList()) { go.destroyed = true; go.components.ForEach(c => c.destroyed = true); }
             objects.Clear(); invokes.Clear(); coroutines.Clear(); doomed.Clear(); toAwake.Clear(); later.Clear();
             scenes.Clear(); resources.Clear();
             building = 0; pendingScene = null; pendingLoad = null; frame = 0;

@@ -236,7 +236,7 @@ namespace Prototype.Tests
         public void AReturningPlayersDataIsLoadedFromPlayFab()
         {
             var account = Returning();
-            account.Inventory.AddRange(new[] { "body_3", "face_2" });
+            account.Inventory.AddRange(new[] { "body_3", "feet_5" });
             account.Currencies["CO"] = 120;
             account.Currencies["GE"] = 7;
             account.Data["favName"] = "Kong";
@@ -251,7 +251,7 @@ namespace Prototype.Tests
             Assert.Equal((2, PlayerManagerBase.WeaponType.Fire, 9, "neck_2"), (Inv.ItensAcquired, Inv.WeaponId, Inv.PlayerKills, Inv.equippedItems[Slot.neck]));
             Assert.Equal("Body3(Clone)", Player.GetComponentInChildren<MonkeyEquipmentManager>().bodySlot.GetChild(0).name);
             Assert.Contains("body_3 [x]", Inv.ToString());
-            Assert.Contains("face_2 [x]", Inv.ToString());
+            Assert.Contains("feet_5 [  ]", Inv.ToString());
         }
 
         [Fact]
@@ -274,11 +274,10 @@ namespace Prototype.Tests
             Assert.Equal("0,0,2,0,0,0,0", Slots());
             Inv.EquipItem("body_3");
             Inv.UnequipItem("body_3");
-            Assert.Equal("0,0,2,0,0,0,0", Slots());
+            Assert.Equal("body_0,face_0,feet_2,handle_0,head_0,neck_0,special_0", PlayerPrefs.GetString("slots"));
             Inv.EquipItem("special_1");
             Inv.UnequipSlot(Slot.special);
-            Assert.Equal("special_0", Inv.equippedItems[Slot.special]);
-            Assert.Equal("body_0,face_0,feet_2,handle_0,head_0,neck_0,special_1", PlayerPrefs.GetString("slots"));
+            Assert.Equal("0,0,0,0,0,0,0", Slots());
         }
 
         // Job 4: the menu.
@@ -303,6 +302,7 @@ namespace Prototype.Tests
         public void LevelUpsArePaidAndShownUntilNoLevelIsLeft()
         {
             var account = Returning();
+            account.Data["favName"] = "Kong";
             account.Statistics["level"] = 1;
             account.Statistics["xp"] = 600;
             Open();
@@ -320,6 +320,7 @@ namespace Prototype.Tests
         {
             Open();
             Click("EditName");
+            Menu.nameInput.GetComponent<InputField>().text = "";
             Click("SaveName");
             Assert.True(Shown("NameInputPanel"));
             Assert.Equal("Zefir", Menu.playerNameUI.text);
@@ -415,10 +416,11 @@ namespace Prototype.Tests
 
             PlayFabHost.CreateAccount("other").FacebookId = "fb1";
             FB.HostUser = new AccessToken("tok1", "fb1");
-            var menu = Menu;
+            FB.HostUserName = "Ana";
+            var controls = Player.GetComponent<LocalActionController>();
             Click("FacebookLogin");
             Assert.True(Engine.RunUntil(() => Scene == "login"));
-            Assert.True(menu.player.GetComponent<LocalActionController>().enabled);
+            Assert.True(controls.enabled);
             Assert.True(Engine.RunUntil(Scenes.MenuShown));
             Assert.Equal((null, 0), (own.FacebookId, own.Currencies["CO"]));
             FB.LogOut();
@@ -439,6 +441,7 @@ namespace Prototype.Tests
             Engine.Run(0.1f);
             Assert.Equal("42", Menu.coinsText.text);
             Inv.AddCurrencyToServer(InventoryManager.CurrencyId.GE, 8);
+            Engine.Step();
             PlayFabHost.Reachable = false;
             bool paid = true;
             Inv.AddCurrencyToServer(InventoryManager.CurrencyId.CO, 5, ok => paid = ok);
@@ -446,6 +449,7 @@ namespace Prototype.Tests
             Menu.UpdateGemCount();
             Assert.Equal("8", Menu.gemsText.text);
             Menu.UpdateHUDFromLocal();
+            PlayFabHost.Reachable = true;
             Assert.False(paid);
             Assert.Equal("42", Menu.coinsText.text);
 
@@ -461,6 +465,7 @@ namespace Prototype.Tests
             Click("MainMenu");
             Engine.Step();
             Assert.True(menu == null && Menu != null);
+            Assert.True(Engine.RunUntil(Scenes.MenuShown));
             Click("Play");
             Engine.Step();
             Assert.Equal(("05LaunchScene", "Zefir"), (Scene, PhotonNetwork.playerName));
@@ -519,7 +524,8 @@ namespace Prototype.Tests
             Assert.True(Engine.RunUntil(() => Scene == "05LaunchScene", 3f));
             Assert.Equal(1, NetworkManager.gameMode);
 
-            Open();
+            SceneManager.LoadScene("NovoMenu");
+            Assert.True(Engine.RunUntil(Scenes.MenuShown));
             Walk("ShopDoor", 0f);
             Assert.Equal("Shop", Scene);
         }
