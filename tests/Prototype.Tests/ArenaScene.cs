@@ -18,7 +18,7 @@ namespace Prototype.Tests
         public static PlayerManager Own => Array.Find(UnityEngine.Object.FindObjectsOfType<PlayerManager>(), p => !p.isBot && (p.photonView.owner == null || p.photonView.isMine));
 
         // Signs in (login, then the menu), then enters the arena: offline, or online through "05LaunchScene" (a room of
-        // its own). extra is built into the arena scene. Bots spawn offline only if bots.
+        // its own), and runs the arena's first frame. extra is built into the arena scene. Bots spawn offline only if bots.
         public static GameManager Open(bool online = false, bool tutorial = false, bool bots = false, Action extra = null)
         {
             PlayerPrefs.SetInt("doneTutorial", tutorial ? 0 : 1);
@@ -35,6 +35,7 @@ namespace Prototype.Tests
             }
             SceneManager.LoadScene(online ? "05LaunchScene" : "05");
             Engine.RunUntil(() => Game && SceneManager.GetActiveScene().name == "05", 5f);
+            Engine.Step();
             if (!bots)
             {
                 Game.botAmount = 9;

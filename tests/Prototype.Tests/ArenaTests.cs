@@ -1,21 +1,237 @@
+using System.Linq;
+using Lean.Localization;
+using PlayFab;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
+using UnityStandardAssets.CrossPlatformInput;
 using Xunit;
+using static Prototype.Tests.ArenaScene;
 using W = Prototype.PlayerManagerBase.WeaponType;
 
 namespace Prototype.Tests
 {
+    // Issue 5, jobs 1-5: the arena ("05") from ArenaScene: start, moving and shooting, death, brains, pickups.
     public class ArenaTests : GameTest
     {
-        [Fact]
-        public void Smoke()
+        static InventoryManager Inv => BackendFacade.Instance.inventoryManager;
+        static string Scene => SceneManager.GetActiveScene().name;
+        static Transform Row(int i, string part) => Game.scorePanel[i].Find(part);
+        static string Cell(int i, string part) => Row(i, part).GetComponent<Text>().text;
+        static DeathPanelManager Panel => Object.FindObjectOfType<DeathPanelManager>();
+        static int Shots => Object.FindObjectsOfType<Projectile>().Length;
+        static bool OnArenaRing(Vector3 p) => Mathf.Max(Mathf.Abs(p.x), Mathf.Abs(p.z)) >= 15f && Mathf.Abs(p.x) <= 35f && Mathf.Abs(p.z) <= 35f;
+
+        static void Aim(float x, float z)
         {
-            var t0 = System.DateTime.Now;
-            PlayerManager me = ArenaScene.Play();
-            Assert.NotNull(me);
-            System.Console.WriteLine("took " + (System.DateTime.Now - t0) + " " + Time.time + " " + me.playerName + " " + me.transform.position);
-            foreach (var l in Debug.Lines) System.Console.WriteLine(l);
+            CrossPlatformInputManager.SetAxis("HorizontalRight", x);
+            CrossPlatformInputManager.SetAxis("VerticalRight", z);
+            Engine.Step();
+        }
+
+        static void Kill(PlayerManager pm, PlayerManager by = null, W weapon = W.Fire)
+        {
+            pm.TakeHit(weapon, by ? by.transform : null, 999);
+            Engine.Step();
+        }
+
+        // Job 1: arena start.
+
+        [Fact]
+        public void NormalStart_TheWeaponRollStartsTheGameWithThePlayerOnTheArenaRing()
+        {
+            Open();
+            var roll = Game.weaponRandomizer.GetComponent<WeaponRandomizer>();
+            Assert.True(roll.gameObject.activeSelf);
+            Assert.False(Game.StickRig.activeSelf);
+            Engine.Run(4.9f);
+            Assert.Null(Own);
+            Assert.True(Engine.RunUntil(() => Own != null, 0.3f));
+            Engine.Run(0.6f);
+            PlayerManager me = Own;
+            Assert.False(roll.gameObject.activeSelf);
+            Assert.True(Game.StickRig.activeSelf && Game.emojiButton.activeSelf);
+            Assert.True(OnArenaRing(me.transform.position));
+            Assert.Same(me.cameraPosition, Game.playerCamera.transform.parent);
+            Assert.True(me.GetComponent<LocalActionController>().enabled);
+            Assert.Equal(Inv.FavName, me.playerNameUI.text);
+            Assert.Same(roll.weaponSprite.sprite, Row(5, "PWeapon").GetComponent<Image>().sprite);
+            Assert.Equal(new[] { "#1", Inv.FavName + ":", "0" }, new[] { Cell(5, "PPos"), Cell(5, "PName"), Cell(5, "PKill") });
+            Assert.Equal("", Cell(1, "PName"));
+        }
+
+        [Fact]
+        public void TutorialStart_PlayerAtTheCentreWithoutRollScoreTableOrEmojis()
+        {
+            Open(tutorial: true);
+            Engine.Step();
+            Assert.Equal(new Vector3(0f, 0f, 15f), Own.transform.position);
+            Assert.False(Game.weaponRandomizer.activeSelf || Game.scorePanel[0].parent.gameObject.activeSelf || Game.emojiButton.activeSelf);
+            Assert.True(Game.tutorialObjects.activeSelf && Game.tutorialPanel.activeSelf && Game.StickRig.activeSelf);
+        }
+
+        [Fact]
+        public void OnlineStart_SpawnsThroughPhotonThenFillsTheRoomWithTwoBots()
+        {
+            PlayerManager me = Play(online: true);
+            Assert.True(me.photonView.isMine && me.photonView.owner.IsLocal);
+            Assert.True(Game.pingText.GetComponent<PingCounter>().enabled);
+            Assert.True(Engine.RunUntil(() => Object.FindObjectsOfType<PlayerManager>().Any(p => p.isBot), 5.1f));
+            Engine.Step();
+            PlayerManager bot = Object.FindObjectsOfType<PlayerManager>().Single(p => p.isBot);
+            Assert.Equal("Cézar " + bot.photonView.viewID, bot.playerNameUI.text);
+            Assert.True(bot.GetComponent<BotActionController>().enabled);
+            Assert.Null(bot.GetComponent<LocalActionController>());
+            Engine.Run(15f);
+            Assert.Equal(2, Object.FindObjectsOfType<PlayerManager>().Count(p => p.isBot));
+        }
+
+        [Fact]
+        public void ScoreTable_TopFiveByBrainsTimes100WithWeaponColour_AndTheOwnRowLast()
+        {
+            PlayerManager me = Play();
+            var monkeys = Enumerable.Range(0, 5).Select(i => Monkey(new Vector3(3f * i, 0f, 0f), (W)(i % 3))).ToArray();
+            for (int i = 0; i < 5; i++)
+            {
+                for (int b = 0; b <= i; b++) monkeys[i].GetBrain();
+            }
+            Engine.Run(0.6f);
+            Assert.Equal(new[] { "#1", "500", "#5", "100", "#6" }, new[] { Cell(0, "PPos"), Cell(0, "PKill"), Cell(4, "PPos"), Cell(4, "PKill"), Cell(5, "PPos") });
+            Image w = Row(0, "PWeapon").GetComponent<Image>();
+            Assert.Equal((Color)new Color32(84, 242, 78, 255), w.color);
+            Assert.Same(Game.gloveHUD, w.sprite);
+            Assert.Same(Game.waterHUD, Row(1, "PWeapon").GetComponent<Image>().sprite);
+            Assert.Same(Game.fireHUD, Row(2, "PWeapon").GetComponent<Image>().sprite);
+            Assert.Equal(me.playerName + ":", Cell(5, "PName"));
+        }
+
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void CallForEmoji_PopsTheEmojiOverThePlayerThenHidesIt(bool online)
+        {
+            PlayerManager me = Play(online);
+            Game.CallForEmoji(1);
+            Engine.Step();
+            Assert.True(me.emojiContainer.activeSelf);
+            Assert.Same(me.emojis[13], me.emojiContainer.GetComponent<Image>().sprite);
+            Game.CallForEmoji(5);
+            Engine.Run(4f);
+            Assert.Same(me.emojis[13], me.emojiContainer.GetComponent<Image>().sprite);
+            Assert.True(Engine.RunUntil(() => !me.emojiContainer.activeSelf, 1f));
+        }
+
+        [Fact]
+        public void EmojiButtonComesBackAfterTheGivenTime_RatingOpensTheStoreOnce()
+        {
+            Open();
+            Game.EnableEmojiButton(2f);
+            Engine.Run(1.9f);
+            Assert.False(Game.emojiButton.activeSelf);
+            Engine.Run(0.2f);
+            Assert.True(Game.emojiButton.activeSelf);
+            Game.OpenRating();
+            Assert.Equal("market://details?id=com.pritaren.IxteRio", Application.LastOpenedURL);
+            Assert.Equal(1, PlayerPrefs.GetInt("PlayerRated"));
+        }
+
+        [Fact]
+        public void LosingTheRoomGoesToLoginAfterOneSecond()
+        {
+            Play(online: true);
+            PhotonNetwork.Disconnect();
+            Engine.Run(0.9f);
+            Assert.Equal("05", Scene);
+            Assert.True(Engine.RunUntil(() => Scene == "login", 0.3f));
+        }
+
+        [Fact]
+        public void EscapeQuits()
+        {
+            Open();
+            Input.Press(KeyCode.Escape);
+            Engine.Step();
+            Assert.True(Application.QuitCalled);
+        }
+
+        // Job 2: move, aim and shoot.
+
+        [Fact]
+        public void StickMovesAndTurns_AimDrawsTheWeapon_ReleaseShootsAndHurtsTheMonkeyInFront()
+        {
+            PlayerManager me = Play();
+            Vector3 start = me.transform.position;
+            CrossPlatformInputManager.SetAxis("Horizontal", 1f);
+            Engine.Run(0.5f);
+            CrossPlatformInputManager.SetAxis("Horizontal", 0f);
+            Assert.Equal(start.x + 2f, me.transform.position.x, 1);
+            Assert.True(me.Animator.GetBool("isRunning"));
+            Assert.Equal(Vector3.right, me.RotationPivot.forward);
+            Engine.Step();
+            Assert.False(me.Animator.GetBool("isRunning"));
+            PlayerManager target = Monkey(me.transform.position + new Vector3(0f, 0f, 5f), me.currentWeapon);
+            Aim(0f, 1f);
+            Assert.True(me.isAiming && me.Animator.GetBool("Aiming") && me.BodyAnimator.GetBool("Aiming"));
+            Assert.Equal(Vector3.forward, me.RotationPivot.forward);
+            Assert.Equal(0, Shots);
+            Aim(0f, 0f);
+            Assert.Equal(1, Shots);
+            Engine.Run(0.6f);
+            Assert.Equal(90, target.playerLife);
+            Assert.Equal(0.9f, target.lifeBar.fillAmount, 3);
+            Assert.Equal(0, Shots);
+            Assert.False(me.Animator.GetBool("Aiming"));
+        }
+
+        [Theory]
+        [InlineData(PlayerManagerBase.WeaponActionType.ShootWhileAiming, 1, 1, 1)]
+        [InlineData(PlayerManagerBase.WeaponActionType.ShootOnButtonPress, 0, 1, 1)]
+        [InlineData(PlayerManagerBase.WeaponActionType.ShootOnAimRelease, 0, 0, 1)]
+        public void EachWeaponModeShootsOnItsOwnInput_OncePerCooldown(PlayerManagerBase.WeaponActionType mode, int aiming, int jump, int released)
+        {
+            PlayerManager me = Play();
+            me.weaponActionType = mode;
+            Aim(1f, 0f);
+            Engine.Run(0.1f);
+            Assert.Equal(aiming, Shots);
+            CrossPlatformInputManager.SetButtonDown("Jump");
+            Engine.Step();
+            Assert.Equal(jump, Shots);
+            Aim(0f, 0f);
+            Assert.Equal(released, Shots);
+        }
+
+        [Fact]
+        public void AimAssistTurnsTheShotOntoAMonkeyNearTheLineOfAim()
+        {
+            PlayerManager me = Play();
+            PlayerManager target = Monkey(me.transform.position + new Vector3(1.3f, 0f, 8f), W.Punch);
+            Aim(0f, 1f);
+            Aim(0f, 0f);
+            Assert.True(me.RotationPivot.forward.x > 0.1f);
+            Engine.Run(1f);
+            Assert.True(target.playerLife < 100);
+        }
+
+        // The weapon rule: Fire beats Punch, Punch beats Water, Water beats Fire; Brain is plain.
+        [Theory]
+        [InlineData(W.Fire, W.Punch, 80)]
+        [InlineData(W.Punch, W.Water, 80)]
+        [InlineData(W.Water, W.Fire, 80)]
+        [InlineData(W.Punch, W.Fire, 95)]
+        [InlineData(W.Water, W.Punch, 95)]
+        [InlineData(W.Fire, W.Water, 95)]
+        [InlineData(W.Water, W.Water, 90)]
+        [InlineData(W.Brain, W.Fire, 90)]
+        public void AProjectileHurtsByTheWeaponRule(W attackerWeapon, W targetWeapon, int life)
+        {
+            Open();
+            PlayerManager attacker = Monkey(Vector3.zero, attackerWeapon);
+            PlayerManager target = Monkey(new Vector3(0f, 0f, 4f), targetWeapon);
+            attacker.myWeapon.Shot();
+            Engine.Run(0.5f);
+            Assert.Equal(life, target.playerLife);
+            Assert.Equal(100, attacker.playerLife);
         }
     }
 }

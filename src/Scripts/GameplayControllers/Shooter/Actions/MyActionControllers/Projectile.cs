@@ -47,7 +47,7 @@ namespace Prototype
                     target.TakeHit(type, null, damage);
                 }
             }
-            else if (owner.photonView.owner == null)
+            else if (owner.photonView.owner == null && !PhotonNetwork.connected)
             {
                 target.TakeHit(type, owner.transform, damage);
             }
