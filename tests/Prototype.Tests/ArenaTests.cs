@@ -233,5 +233,205 @@ namespace Prototype.Tests
             Assert.Equal(life, target.playerLife);
             Assert.Equal(100, attacker.playerLife);
         }
+
+        // Job 3: death and the respawn screen.
+
+        [Fact]
+        public void KilledByAMonkey_TheRespawnScreenShowsThisLifesKillsAndRewards_PlayRespawns()
+        {
+            PlayerManager me = Play();
+            PlayerManager prey = Monkey(new Vector3(0f, 0f, 0f), W.Water), killer = Monkey(new Vector3(4f, 0f, 0f), W.Fire);
+            Kill(prey, me);
+            Assert.False(prey.alive);
+            Assert.Equal(new[] { 1, 1 }, new[] { Inv.PlayerKills, Inv.KillsWeekly });
+            Kill(me, killer);
+            Assert.False(me.alive || Game.StickRig.activeSelf || me.RotationPivot.gameObject.activeSelf);
+            DeathPanelManager panel = Panel;
+            Assert.Equal("Eliminated by " + killer.playerName, panel.killerInfo.text);
+            Engine.Run(5f);
+            Assert.Equal(new[] { "1", "+10", "10/100" }, new[] { panel.deathMessage.text, panel.coinsMessage.text, panel.expText.text });
+            Assert.Equal(new[] { 10, 10, 1, 0 }, new[] { Inv.Coins, Inv.Experience, Inv.ShotDeaths, Inv.LaserDeaths });
+            Assert.Equal(1, PlayFabHost.LoggedIn.Statistics["kills"]);
+            panel.Play();
+            Engine.Step();
+            Assert.False(panel.gameObject.activeSelf);
+            Assert.True(me.alive && Game.StickRig.activeSelf && me.RotationPivot.gameObject.activeSelf);
+            Assert.Equal(100, me.playerLife);
+            Assert.True(OnArenaRing(me.transform.position));
+        }
+
+        [Fact]
+        public void DeathByATrapOrLaser_IsALaserDeathWithNoKillerAndNoCoins_ABotsKillIsNotTheOwnPlayers()
+        {
+            PlayerManager me = Play();
+            Kill(Monkey(Vector3.zero, W.Water), Monkey(new Vector3(4f, 0f, 0f), W.Fire));
+            Kill(me, null, W.Brain);
+            Assert.Equal("You were eliminated!", Panel.killerInfo.text);
+            Assert.Equal(new[] { 0, 0, 5, 1, 0, 0 }, new[] { Panel.receivedCoins, Panel.playerKills, Panel.receivedExp, Inv.LaserDeaths, Inv.ShotDeaths, Inv.PlayerKills });
+        }
+
+        [Theory]
+        [InlineData(false, "MainMenu", "login")]
+        [InlineData(true, "MainMenu", "NovoMenu")]
+        [InlineData(true, "Play", "05LaunchScene")]
+        public void RespawnScreenButtonsLeaveTheArena(bool online, string button, string scene)
+        {
+            Kill(Play(online));
+            typeof(DeathPanelManager).GetMethod(button).Invoke(Panel, null);
+            Engine.Step();
+            Assert.Equal(scene, Scene);
+            Assert.Equal(ConnectionState.Disconnected, PhotonNetwork.connectionState);
+        }
+
+        // Job 4: brains.
+
+        [Fact]
+        public void BrainsOrbitTheirCollector_DeathDropsThemForAnotherMonkeyToCollect()
+        {
+            PlayerManager me = Play();
+            var brains = me.GetComponentInChildren<GhostBrainManager>();
+            me.GetBrain();
+            me.GetBrain();
+            Engine.Run(0.6f);
+            Assert.Equal(2, brains.BrainCount);
+            Assert.Equal("200", Cell(5, "PKill"));
+            PlayerManager other = Monkey(me.transform.position + new Vector3(10f, 0f, 0f), W.Water);
+            Kill(me, null, W.Brain);
+            Assert.Equal(0, brains.BrainCount + me.playerBrains);
+            Engine.Run(2f);
+            foreach (GhostBrain g in Object.FindObjectsOfType<GhostBrain>())
+            {
+                other.transform.position = g.transform.position;
+                Engine.Step();
+            }
+            Engine.Run(0.2f);
+            Assert.Equal(2, other.playerBrains);
+            Assert.Empty(Object.FindObjectsOfType<GhostBrain>());
+        }
+
+        [Fact]
+        public void BeyondTenBrainsEachAddsTenMaxLifeAndMovesTheCameraBack_LosingThemResetsBoth()
+        {
+            PlayerManager me = Play();
+            var brains = me.GetComponentInChildren<GhostBrainManager>();
+            Vector3 camera = me.cameraPosition.localPosition;
+            for (int i = 0; i < 12; i++) brains.AddBrain();
+            Engine.Step();
+            Assert.Equal(120, me.MaxPlayerLife);
+            Assert.Equal(100f / 120f, me.lifeBar.fillAmount, 3);
+            Assert.True(me.cameraPosition.localPosition.z < camera.z);
+            brains.LoseBrains();
+            Assert.Equal(100, me.MaxPlayerLife);
+            Assert.Equal(1f, me.lifeBar.fillAmount);
+            Assert.Equal(camera, me.cameraPosition.localPosition);
+        }
+
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void AFreeBrainGoesToThePlayerWhoTouchesItAndComesBackElsewhere(bool online)
+        {
+            PlayerManager me = Play(online);
+            FreeBrain brain = Object.FindObjectOfType<FreeBrain>();
+            Assert.True(OnArenaRing(brain.transform.position));
+            me.transform.position = brain.transform.position;
+            Engine.Run(0.1f);
+            Assert.Equal(1, me.playerBrains);
+            Assert.Equal(new Vector3(1000f, 1000f, 0f), brain.transform.position);
+            Engine.Run(5.1f);
+            Assert.True(OnArenaRing(brain.transform.position));
+            Assert.Equal(1, me.playerBrains);
+        }
+
+        // Job 5: pickups.
+
+        static UtilityManager NewPad(UtilityManager.UtilityMode mode, W weapon)
+        {
+            UtilityManager pad = null;
+            Engine.Build(() =>
+            {
+                pad = Pad<UtilityManager>("Pad", Vector3.zero);
+                pad.utilityMode = mode;
+                pad.utilityType = weapon;
+                pad.modelUtility = pad.transform.Find("Model").gameObject;
+            });
+            Engine.Step();
+            return pad;
+        }
+
+        static CanvasGroup Timer(UtilityManager pad) => pad.transform.Find("TimerPivot/TimerCanvas/TimerBG").GetComponent<CanvasGroup>();
+        static Image Clock(UtilityManager pad) => Timer(pad).GetComponentInChildren<Image>();
+
+        [Fact]
+        public void HealthPadRefillsAtOnce_ThenComesBackElsewhere()
+        {
+            PlayerManager me = Play();
+            UtilityManager pad = NewPad(UtilityManager.UtilityMode.Health, W.Water);
+            me.TakeHit(W.Brain, null, 50);
+            me.transform.position = Vector3.zero;
+            Engine.Step();
+            Assert.Equal(100, me.playerLife);
+            Assert.Equal(1, Inv.HealthRefills);
+            Assert.True(pad.inactive);
+            Assert.False(pad.modelUtility.activeSelf);
+            me.transform.position = new Vector3(0f, 0f, -3f);
+            Engine.Run(5.1f);
+            Assert.True(pad.modelUtility.activeSelf && !pad.inactive);
+            Assert.True(OnArenaRing(pad.transform.position));
+        }
+
+        [Fact]
+        public void WeaponPadGivesItsWeaponAfterTheCountdown()
+        {
+            PlayerManager me = Play();
+            me.WeaponChange(W.Water);
+            UtilityManager pad = NewPad(UtilityManager.UtilityMode.Weapon, W.Fire);
+            Assert.Equal(Color.red, Clock(pad).color);
+            me.transform.position = Vector3.zero;
+            Engine.Run(1f);
+            Assert.Equal(1f, Timer(pad).alpha);
+            Assert.Equal(0.5f, Clock(pad).fillAmount, 1);
+            Assert.Equal(W.Water, me.currentWeapon);
+            Engine.Run(1.6f);
+            Assert.Equal(W.Fire, me.currentWeapon);
+            Assert.Equal(0f, Timer(pad).alpha);
+            Assert.Equal(2, Inv.WeaponChanges);
+            Assert.Same(Game.fireHUD, Row(5, "PWeapon").GetComponent<Image>().sprite);
+        }
+
+        [Theory]
+        [InlineData("leaves")]
+        [InlineData("dies")]
+        [InlineData("holds it")]
+        public void WeaponPadGivesNothingIfThePlayerLeavesDiesOrHoldsItsWeapon(string how)
+        {
+            PlayerManager me = Play();
+            me.WeaponChange(how == "holds it" ? W.Fire : W.Water);
+            UtilityManager pad = NewPad(UtilityManager.UtilityMode.Weapon, W.Fire);
+            me.transform.position = Vector3.zero;
+            Engine.Run(1f);
+            Assert.Equal(how == "holds it" ? 0f : 1f, Timer(pad).alpha);
+            if (how == "leaves") me.transform.position = new Vector3(0f, 0f, -3f);
+            if (how == "dies") Kill(me);
+            Engine.Run(1.5f);
+            Assert.Equal(how == "holds it" ? W.Fire : W.Water, me.currentWeapon);
+            Assert.Equal(0f, Timer(pad).alpha + Clock(pad).fillAmount);
+        }
+
+        [Fact]
+        public void WeaponChoiceSavesTheChosenWeapon()
+        {
+            PlayerManager me = Play();
+            Engine.Build(() =>
+            {
+                var choice = new GameObject("FireChoice");
+                choice.AddComponent<SphereCollider>().isTrigger = true;
+                choice.AddComponent<WeaponChoice>().weaponId = 2;
+            });
+            me.transform.position = Vector3.zero;
+            Engine.Run(0.1f);
+            Assert.Equal(W.Fire, Inv.WeaponId);
+            Assert.Equal("2", PlayFabHost.LoggedIn.Data["weaponId"]);
+        }
     }
 }

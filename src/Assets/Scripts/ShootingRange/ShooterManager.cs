@@ -125,46 +125,11 @@ namespace Prototype
                 return;
             }
 
-            DeathPanelManager panel = RespawnScreen.GetComponent<DeathPanelManager>();
             if (winner)
             {
-                BackendFacade.Instance.inventoryManager.AddCurrencyToServer(InventoryManager.CurrencyId.CO, 50, null);
-                BackendFacade.Instance.inventoryManager.Experience += 15;
                 BackendFacade.Instance.inventoryManager.TargetGameWins++;
-                BackendFacade.Instance.inventoryManager.Save();
-
-                panel.deathMessage.text = "\n+50\n\n+15";
-                panel.killerInfo.color = new Color32(0, 255, 2, 255);
-                if (LeanLocalization.CurrentLanguage == "Portuguese")
-                {
-                    panel.killerInfo.text = "Você venceu!";
-                }
-                else
-                {
-                    panel.killerInfo.text = "YOU WIN!";
-                }
-                TargetShootingManager.Instance.announcer.clip = TargetShootingManager.Instance.victoryClip;
             }
-            else
-            {
-                BackendFacade.Instance.inventoryManager.Experience += 5;
-                BackendFacade.Instance.inventoryManager.Save();
-
-                panel.deathMessage.text = "\n0" + "\n\n" + "+5";
-                panel.killerInfo.color = new Color32(255, 109, 0, 255);
-                if (LeanLocalization.CurrentLanguage == "Portuguese")
-                {
-                    panel.killerInfo.text = "Você perdeu...";
-                }
-                else
-                {
-                    panel.killerInfo.text = "YOU LOSE...";
-                }
-                TargetShootingManager.Instance.announcer.clip = TargetShootingManager.Instance.defeatClip;
-            }
-            TargetShootingManager.Instance.announcer.Play();
-
-            RespawnScreen.SetActive(true);
+            ShowMinigameResult(winner, TargetShootingManager.Instance.announcer, TargetShootingManager.Instance.victoryClip, TargetShootingManager.Instance.defeatClip);
         }
     }
 }

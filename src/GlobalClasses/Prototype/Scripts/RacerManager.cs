@@ -136,46 +136,11 @@ namespace Prototype
                 return;
             }
 
-            DeathPanelManager panel = RespawnScreen.GetComponent<DeathPanelManager>();
             if (winner)
             {
-                BackendFacade.Instance.inventoryManager.AddCurrencyToServer(InventoryManager.CurrencyId.CO, 50, null);
-                BackendFacade.Instance.inventoryManager.Experience += 15;
                 BackendFacade.Instance.inventoryManager.RaceWins++;
-                BackendFacade.Instance.inventoryManager.Save();
-
-                panel.deathMessage.text = "\n+50\n\n+15";
-                panel.killerInfo.color = new Color32(0, 255, 2, 255);
-                if (LeanLocalization.CurrentLanguage == "Portuguese")
-                {
-                    panel.killerInfo.text = "Você venceu!";
-                }
-                else
-                {
-                    panel.killerInfo.text = "YOU WIN!";
-                }
-                MinigameManager.Instance.announcer.clip = MinigameManager.Instance.victoryClip;
             }
-            else
-            {
-                BackendFacade.Instance.inventoryManager.Experience += 5;
-                BackendFacade.Instance.inventoryManager.Save();
-
-                panel.deathMessage.text = "\n0" + "\n\n" + "+5";
-                panel.killerInfo.color = new Color32(255, 109, 0, 255);
-                if (LeanLocalization.CurrentLanguage == "Portuguese")
-                {
-                    panel.killerInfo.text = "Você perdeu...";
-                }
-                else
-                {
-                    panel.killerInfo.text = "YOU LOSE...";
-                }
-                MinigameManager.Instance.announcer.clip = MinigameManager.Instance.defeatClip;
-            }
-            MinigameManager.Instance.announcer.Play();
-
-            RespawnScreen.SetActive(true);
+            ShowMinigameResult(winner, MinigameManager.Instance.announcer, MinigameManager.Instance.victoryClip, MinigameManager.Instance.defeatClip);
         }
 
         #endregion
