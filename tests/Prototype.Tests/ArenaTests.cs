@@ -306,7 +306,8 @@ namespace Prototype.Tests
             }
             Engine.Run(0.2f);
             Assert.Equal(2, other.playerBrains);
-            Assert.Empty(Object.FindObjectsOfType<GhostBrain>());
+            Assert.Equal(2, Object.FindObjectsOfType<GhostBrain>().Count(g => g.transform.IsChildOf(other.transform)));
+            Assert.Equal(2, Object.FindObjectsOfType<GhostBrain>().Length);
         }
 
         [Fact]

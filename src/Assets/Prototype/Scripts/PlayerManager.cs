@@ -250,50 +250,6 @@ namespace Prototype
 
         #endregion
 
-        // The end of a minigame, paid as PusherManager pays it and shown on the respawn screen
-        protected void ShowMinigameResult(bool winner, AudioSource announcer, AudioClip victoryClip, AudioClip defeatClip)
-        {
-            DeathPanelManager panel = RespawnScreen.GetComponent<DeathPanelManager>();
-            if (winner)
-            {
-                BackendFacade.Instance.inventoryManager.AddCurrencyToServer(InventoryManager.CurrencyId.CO, 50, null);
-                BackendFacade.Instance.inventoryManager.Experience += 15;
-                BackendFacade.Instance.inventoryManager.Save();
-
-                panel.deathMessage.text = "\n+50\n\n+15";
-                panel.killerInfo.color = new Color32(0, 255, 2, 255);
-                if (LeanLocalization.CurrentLanguage == "Portuguese")
-                {
-                    panel.killerInfo.text = "Você venceu!";
-                }
-                else
-                {
-                    panel.killerInfo.text = "YOU WIN!";
-                }
-                announcer.clip = victoryClip;
-            }
-            else
-            {
-                BackendFacade.Instance.inventoryManager.Experience += 5;
-                BackendFacade.Instance.inventoryManager.Save();
-
-                panel.deathMessage.text = "\n0" + "\n\n" + "+5";
-                panel.killerInfo.color = new Color32(255, 109, 0, 255);
-                if (LeanLocalization.CurrentLanguage == "Portuguese")
-                {
-                    panel.killerInfo.text = "Você perdeu...";
-                }
-                else
-                {
-                    panel.killerInfo.text = "YOU LOSE...";
-                }
-                announcer.clip = defeatClip;
-            }
-            announcer.Play();
-
-            RespawnScreen.SetActive(true);
-        }
-
         protected int[] itemIds = new int[8];
     }
 

@@ -1,15 +1,9 @@
 using UnityEngine;
-using Lean.Localization;
 
 namespace Prototype
 {
-    public class RacerManager : PlayerManagerBase, IPunObservable
+    public class RacerManager : MinigamePlayer, IPunObservable
     {
-        #region COMPONENTS
-        public Camera playerCamera;
-        public Transform cameraPosition;
-        #endregion
-
         private static bool raceOver = false;
 
         #region UNITY LIFETIME
@@ -19,42 +13,7 @@ namespace Prototype
             raceOver = false;
             controller = GetComponent<CharacterController>();
 
-            if (photonView.owner == null)
-            {
-                // Bot criado offline pelo MinigameManager
-                isBot = true;
-                RPCAssembleMonkey(itemIds);
-            }
-            else
-            {
-                if (photonView.owner.NickName != string.Empty)
-                {
-                    playerName = photonView.owner.NickName;
-                }
-                else
-                {
-                    playerName = "Cézar " + photonView.ownerId;
-                }
-
-                if (photonView.isMine)
-                {
-                    for (int i = 0; i < 7; i++)
-                    {
-                        itemIds[i] = int.Parse(BackendFacade.Instance.inventoryManager.equippedItems[(InventoryManager.SlotId)(i + 1)].Split('_')[1]);
-                    }
-                    RPCAssembleMonkey(itemIds);
-                    photonView.RPC("RPCAssembleMonkey", PhotonTargets.AllBufferedViaServer, itemIds);
-
-                    if (playerCamera != null)
-                    {
-                        SetCamera();
-                    }
-
-                    RespawnScreen = Instantiate(RespawnScreenPrefab);
-                    RespawnScreen.SetActive(false);
-                }
-            }
-            playerNameUI.text = playerName;
+            SetupPlayer();
 
             GetComponent<RunnerBotActionController>().enabled = isBot;
             GetComponent<RunnerActionController>().enabled = !isBot && photonView.isMine;
@@ -78,29 +37,6 @@ namespace Prototype
         }
 
         #endregion
-
-        public void SetCamera()
-        {
-            playerCamera.transform.parent = cameraPosition;
-            playerCamera.transform.localPosition = new Vector3(0f, 0f, 0f);
-            playerCamera.transform.localEulerAngles = new Vector3(0f, 0f, 0f);
-        }
-
-        [PunRPC]
-        public void RPCAssembleMonkey(int[] itemIds)
-        {
-            if (MEM == null)
-            {
-                GameObject equipment = Instantiate(Resources.Load("SpecialEquipment/" + itemIds[6]) as GameObject, transform.position, transform.rotation) as GameObject;
-                equipment.transform.parent = RotationPivot;
-
-                animator = equipment.GetComponent<Animator>();
-
-                MEM = equipment.GetComponent<MonkeyEquipmentManager>();
-                MEM.playerManager = this;
-                MEM.NetworkAssemble(itemIds);
-            }
-        }
 
         #region RACE END
 
