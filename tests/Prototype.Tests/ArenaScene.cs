@@ -227,5 +227,18 @@ namespace Prototype.Tests
             Scenes.Ui<Image>(bg, "TimerClock");
             return go.AddComponent<T>();
         }
+
+        // Signs in and stays in the menu (on the tutorial if tutorial), the arena "05" (with extra) behind its portal.
+        public static void Menu(bool tutorial, Action extra = null)
+        {
+            PlayerPrefs.SetInt("doneTutorial", tutorial ? 0 : 1);
+            PlayerPrefab = Player();
+            Engine.AddResource("Player", PlayerPrefab);
+            Engine.AddScene("05", () => { Arena(); extra?.Invoke(); });
+            if (!Scenes.Start())
+            {
+                throw new InvalidOperationException("the menu did not open");
+            }
+        }
     }
 }

@@ -40,7 +40,7 @@ namespace Prototype
             {
                 timerClock.color = Color.red;
             }
-            if (utilityType == PlayerManagerBase.WeaponType.Brain)
+            if (utilityType == PlayerManagerBase.WeaponType.Water)
             {
                 timerClock.color = Color.blue;
             }
@@ -78,7 +78,7 @@ namespace Prototype
                     textAdvantage.text = "Your weapon is strong against punch!";
             }
 
-            if (utilityType == PlayerManagerBase.WeaponType.Brain)
+            if (utilityType == PlayerManagerBase.WeaponType.Water)
             {
                 if (Lean.Localization.LeanLocalization.CurrentLanguage == "Portuguese")
                     textAdvantage.text = "Sua arma é forte contra fogo!";
