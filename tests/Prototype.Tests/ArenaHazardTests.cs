@@ -204,7 +204,6 @@ namespace Prototype.Tests
             Play(bots: true);
             Engine.Run(0.2f);
             PlayerManager[] bots = Bots;
-            System.Console.WriteLine("DBG " + Game.botAmount + " " + string.Join(",", BotPool.Instance.GetComponentsInChildren<PlayerManager>(true).Select(b => b.gameObject.activeSelf + ":" + b.alive + ":" + b.playerLife + ":" + b.transform.position)));
             Assert.Equal(4, bots.Length);
             Assert.All(bots, b => Assert.True(b.isBot && b.alive && b.playerLife == 100 && OnArenaRing(b.transform.position) && b.GetComponent<BotActionController>().enabled));
             foreach (var b in bots)
@@ -218,6 +217,7 @@ namespace Prototype.Tests
             Engine.Run(5.5f);
             Assert.Equal(3, Bots.Length);
             Assert.True(Engine.RunUntil(() => Bots.Length == 4, 1f));
+            Engine.Step();
             Assert.True(bots[0].alive && bots[0].playerLife == 100 && OnArenaRing(bots[0].transform.position));
         }
 

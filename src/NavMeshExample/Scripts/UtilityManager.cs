@@ -65,7 +65,7 @@ namespace Prototype
                 {
                     timerClock.color = Color.red;
                 }
-                if (utilityType == PlayerManagerBase.WeaponType.Brain)
+                if (utilityType == PlayerManagerBase.WeaponType.Water)
                 {
                     timerClock.color = Color.blue;
                 }

@@ -38,7 +38,6 @@ namespace Prototype
             {
                 inst = (PlayerManager)GameObject.Instantiate(botPrefab, transform);
                 inst.isBot = true;
-                inst.gameObject.SetActive(false);
                 botList.Add(inst);
             }
 
