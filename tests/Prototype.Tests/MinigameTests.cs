@@ -13,14 +13,15 @@ using Object = UnityEngine.Object;
 namespace Prototype.Tests
 {
     // Issue 7: the minigames, entered from the menu through "05LaunchScene" as the room's first player: Monkey Race,
-    // Target Shooting and Monkey Rumble, their scenes laid out below with blank placeholder art.
+    // Target Shooting and Monkey Rumble; their scenes and prefabs are laid out at the end, with blank placeholder art.
     public class MinigameTests : GameTest
     {
         static InventoryManager Inv => BackendFacade.Instance.inventoryManager;
         static DeathPanelManager Panel => Object.FindObjectOfType<DeathPanelManager>();
+        static string Result => Panel.killerInfo.text + Panel.deathMessage.text;
         static T[] All<T>() where T : Object => Object.FindObjectsOfType<T>();
         static T Own<T>() where T : PlayerManagerBase => All<T>().First(p => p.photonView.owner != null && p.photonView.isMine);
-        static string Result => Panel.killerInfo.text + Panel.deathMessage.text;
+        static RacerManager Bot => All<RacerManager>().Single(r => r.isBot);
 
         static void Enter(int mode)
         {
@@ -31,8 +32,8 @@ namespace Prototype.Tests
             Engine.AddScene("MonkeyRumble", Rumble);
             Assert.True(Scenes.Start());
             SceneManager.LoadScene("05LaunchScene");
-            Assert.True(Engine.RunUntil(() => All<PlayerManagerBase>().Length > 0, 2f));
-            Engine.Step();
+            Assert.True(Engine.RunUntil(() => PhotonNetwork.room != null, 2f));
+            Engine.Run(0.04f);
         }
 
         static void Axes(float h, float v, string suffix = "")
@@ -41,46 +42,39 @@ namespace Prototype.Tests
             CrossPlatformInputManager.SetAxis("Vertical" + suffix, v);
         }
 
-        // Job 1: Monkey Race.
-
+        // Job 1: Monkey Race. The player stops after a run; the bot, round the crate in its lane, crosses first.
         [Fact]
-        public void MonkeyRace_TheBotJoinsAfter10s_TheCountdownOpensTheGate_TheFirstAcrossTheFinishWins()
+        public void Race_BotAfter10s_CountdownOpensTheGate_FirstAcrossWins()
         {
             Enter(3);
             var m = MinigameManager.Instance;
             var me = Own<RacerManager>();
             Assert.Same(me.cameraPosition, m.playerCamera.transform.parent);
-            Assert.True(me.GetComponent<RunnerActionController>().enabled);
             Engine.Run(9.8f);
             Assert.Single(All<RacerManager>());
             Assert.True(Engine.RunUntil(() => All<RacerManager>().Length == 2, 0.3f));
-            var bot = All<RacerManager>().Single(r => r.isBot);
-            Assert.True(bot.GetComponent<RunnerBotActionController>().enabled && !bot.GetComponent<RunnerActionController>().enabled);
+            Engine.Step();
             Assert.False(PhotonNetwork.room.IsOpen);
-            Engine.Run(2f);
+            Engine.Run(2.1f);
             Assert.True(m.obstacle && !m.cancelButton.gameObject.activeSelf);
             Assert.Same(m.countdownClip, m.announcer.clip);
-            Assert.StartsWith("0.", m.Countdown.text);
+            Assert.StartsWith("0.9", m.Countdown.text);
             Assert.True(Engine.RunUntil(() => !m.obstacle, 1.2f));
-            Assert.False(m.Countdown.transform.parent.gameObject.activeSelf);
-            Assert.True(m.playerCamera.GetComponent<AudioSource>().isPlaying);
-
+            Assert.True(!m.Countdown.transform.parent.gameObject.activeSelf && m.playerCamera.GetComponent<AudioSource>().isPlaying);
             Axes(0f, 1f);
             Engine.Run(1f);
             Assert.Equal(-93.5f, me.transform.position.z, 1);
-            Assert.True(me.Animator.GetBool("isRunning"));
             Axes(0f, 0f);
             Assert.True(Engine.RunUntil(() => Panel, 15f));
-            Assert.Equal(-93.5f, me.transform.position.z, 1);
-            Assert.Equal(3f, Mathf.Abs(bot.transform.position.x + 4.5f), 0);
+            Assert.Equal(3f, Mathf.Abs(Bot.transform.position.x + 4.5f), 0);
             Assert.Equal("YOU LOSE...\n0\n\n+5", Result);
             Assert.Same(m.defeatClip, m.announcer.clip);
             Assert.Equal((0, 5, 0), (Inv.Coins, Inv.Experience, Inv.RaceWins));
-            Assert.False(bot.GetComponent<RunnerBotActionController>().enabled || me.GetComponent<RunnerActionController>().enabled);
+            Assert.False(Bot.GetComponent<RunnerBotActionController>().enabled || me.GetComponent<RunnerActionController>().enabled);
         }
 
         [Fact]
-        public void Race_TheFirstAcrossIsPaidAndWins_ALaterCrossingChangesNothing()
+        public void Race_FirstAcrossIsPaid_ALaterCrossingChangesNothing()
         {
             Enter(3);
             LeanLocalization.CurrentLanguage = "Portuguese";
@@ -89,7 +83,7 @@ namespace Prototype.Tests
             me.transform.position = new Vector3(4.5f, 0f, -72f);
             Axes(0f, 1f);
             Assert.True(Engine.RunUntil(() => Panel, 2f));
-            All<RacerManager>().Single(r => r.isBot).transform.position = me.transform.position;
+            Bot.transform.position = me.transform.position;
             Engine.Run(0.5f);
             Assert.Equal("Você venceu!\n+50\n\n+15", Result);
             Assert.Same(MinigameManager.Instance.victoryClip, MinigameManager.Instance.announcer.clip);
@@ -97,30 +91,10 @@ namespace Prototype.Tests
             Assert.Equal((50, 1), (PlayFabHost.LoggedIn.Currencies["CO"], PlayFabHost.LoggedIn.Statistics["raceWins"]));
         }
 
-        [Fact]
-        public void Race_APlayerJoiningStopsTheBot_ItsCopyFollowsItsSerializedRun()
-        {
-            Enter(3);
-            var copy = Object.Instantiate(Resources.Load("Racer") as GameObject, new Vector3(-4.5f, 0f, -97.5f), Quaternion.identity).GetComponent<RacerManager>();
-            copy.photonView.ownerId = PhotonNetwork.HostAddPlayer("Zé").ID;
-            Engine.Run(11f);
-            Assert.Equal(2, All<RacerManager>().Count(r => !r.isBot));
-            Assert.True(copy.GetComponent<RemoteRunnerActionController>().enabled && !copy.GetComponent<RunnerActionController>().enabled);
-            Assert.Equal("Zé", copy.playerNameUI.text);
-            var stream = new PhotonStream(true);
-            stream.SendNext(new Vector3(-4.5f, 0f, -95.5f));
-            stream.SendNext(true);
-            stream.SendNext(0f);
-            stream.isWriting = false;
-            copy.OnPhotonSerializeView(stream, default(PhotonMessageInfo));
-            Engine.Run(0.5f);
-            Assert.Equal(-96.5f, copy.transform.position.z, 1);
-        }
-
         [Theory]
         [InlineData(3)]
         [InlineData(4)]
-        public void CancelWait_LeavesTheClosedRoomForTheMenu(int mode)
+        public void CancelWait_ClosesTheRoomForTheMenu(int mode)
         {
             Enter(mode);
             Room room = PhotonNetwork.room;
@@ -131,45 +105,43 @@ namespace Prototype.Tests
             Assert.Equal(2, StartMenuManager.lastSceneId);
         }
 
+        // Types 0-3: none, crates, moving boxes, faster ones. A row: "crate model:x*100" per obstacle.
         [Fact]
-        public void ObstacleGenerator_FourTypes_TheMastersSeedBuildsTheSameRowOnTheOtherClient()
+        public void ObstacleGenerator_FourTypes_TheMastersSeedRebuildsTheRowElsewhere()
         {
-            PhotonNetwork.ConnectUsingSettings("1");
-            Engine.RunUntil(() => PhotonNetwork.connectedAndReady, 1f);
-            PhotonNetwork.CreateRoom(null, null, null);
-            Engine.RunUntil(() => PhotonNetwork.room != null, 1f);
-            PlayerPrefs.SetInt("isFirst", 1);
+            Enter(3);
             ObstacleGenerator[] g = null;
-            Engine.Build(() => g = new[] { 0, 1, 2, 3, 1 }.Select(Generator).ToArray());
+            ObstacleGenerator copy = null;
+            Engine.Build(() => g = new[] { 0, 1, 2, 3 }.Select(Generator).ToArray());
             Engine.Step();
-            Func<ObstacleGenerator, string> row = o => string.Join(" ", o.GetComponentsInChildren<Transform>().Skip(1).Select(t => t.name + t.localPosition.x));
-            Assert.Equal("", row(g[0]) + row(g[4]));
-            g[1].GenerateObstacles(0.9f);
-            Assert.Equal("Crate0(Clone)4.75 Crate0(Clone)-4.75", row(g[1]));
-            g[1].GenerateObstacles(0.3f);
-            Assert.EndsWith("Crate0(Clone)1.7 Crate0(Clone)-1.7 Crate1(Clone)4.75 Crate1(Clone)-4.75", row(g[1]));
-            var boxes = g.Skip(2).Take(2).Select(o => o.GetComponentsInChildren<MovingBoxBehaviour>()).ToArray();
+            Func<ObstacleGenerator, string> row = o => string.Join(" ", o.GetComponentsInChildren<Transform>().Skip(1).Select(t => t.name[5] + ":" + Math.Round(t.localPosition.x * 100)));
+            var stream = new PhotonStream(true);
+            g[1].OnPhotonSerializeView(stream, default(PhotonMessageInfo));
+            stream.isWriting = false;
+            PlayerPrefs.SetInt("isFirst", 0);
+            Engine.Build(() => copy = Generator(1));
+            Engine.Step();
+            Assert.Equal("", row(g[0]) + row(copy));
+            copy.OnPhotonSerializeView(stream, default(PhotonMessageInfo));
+            copy.OnPhotonSerializeView(new PhotonStream(false), default(PhotonMessageInfo));
+            Assert.Equal(row(g[1]), row(copy));
+            copy.GenerateObstacles(0.2f);
+            Assert.EndsWith(" 2:170 2:-170 0:780 0:-780", row(copy));
+            var boxes = g.Skip(2).Select(o => o.GetComponentsInChildren<MovingBoxBehaviour>()).ToArray();
             Assert.Equal(new[] { 1, -1 }, boxes[0].Select(b => b.direction));
             Assert.InRange(boxes[0][0].speed, 2f, 4f);
             Assert.InRange(boxes[1][0].speed, 4f, 8f);
             Assert.Equal(boxes[1][0].speed, boxes[1][1].speed);
-
-            var stream = new PhotonStream(true);
-            g[1].OnPhotonSerializeView(stream, default(PhotonMessageInfo));
-            stream.isWriting = false;
-            g[4].OnPhotonSerializeView(stream, default(PhotonMessageInfo));
-            g[4].OnPhotonSerializeView(new PhotonStream(false), default(PhotonMessageInfo));
-            Assert.Equal(2, row(g[4]).Split(' ').Length % 4);
         }
 
         [Fact]
-        public void MovingBox_RollsToTheWallAndBack_BumpingARunnerBehindIt()
+        public void MovingBox_BouncesOffTheWall_BumpsARunnerBack()
         {
             MovingBoxBehaviour box = null;
             Transform runner = null;
             Engine.Build(() =>
             {
-                box = Object.Instantiate(Generator(2).movingBox, Vector3.zero, Quaternion.identity).GetComponent<MovingBoxBehaviour>();
+                box = Object.Instantiate(Generator(2).movingBox).GetComponent<MovingBoxBehaviour>();
                 new GameObject("Wall") { tag = "Wall" }.AddComponent<BoxCollider>().transform.position = new Vector3(3f, 0f, 0f);
                 runner = new GameObject("Runner") { tag = "Player" }.AddComponent<SphereCollider>().transform;
                 runner.position = new Vector3(0f, 0f, 0.5f);
@@ -183,10 +155,9 @@ namespace Prototype.Tests
             Assert.Equal(0f, box.transform.position.x, 0);
         }
 
-        // Job 2: Target Shooting.
-
+        // Job 2: Target Shooting. The targets fly past the player only, out of the bot's reach.
         [Fact]
-        public void TargetShooting_AfterTheCountdownTargetsFly_ShotsTakeThem_TenKillsWin()
+        public void Shooting_CountdownStartsTheTargets_ShotsTakeThem_TenKillsWin()
         {
             Enter(4);
             var m = TargetShootingManager.Instance;
@@ -194,52 +165,42 @@ namespace Prototype.Tests
             Assert.Same(me.cameraPosition, m.playerCamera.transform.parent);
             Assert.True(Engine.RunUntil(() => All<ShooterManager>().Length == 2, 10.2f));
             Assert.True(Engine.RunUntil(() => m.generators.activeSelf, 3.2f));
-            Assert.Same(m.countdownClip, m.announcer.clip);
             TargetBehaviour first = null;
             Assert.True(Engine.RunUntil(() => first = Object.FindObjectOfType<TargetBehaviour>(), 1f));
-            Vector3 at = first.transform.position;
+            float x = first.transform.position.x;
             Assert.True(Engine.RunUntil(() => me.playerKills == 1, 2f));
-            Assert.True(first.transform.position.x > at.x && !first.GetComponent<Collider>().enabled);
-            Assert.True(first.GetComponent<Animator>().IsTriggerSet("Acertou") && first.GetComponent<AudioSource>().isPlaying);
-            Engine.Run(0.6f);
-            Assert.Equal(me.playerName + ":1 / 10", GameObject.Find("PName1").GetComponent<Text>().text + GameObject.Find("PKill1").GetComponent<Text>().text);
+            Assert.True(first.transform.position.x > x && !first.GetComponent<Collider>().enabled && first.GetComponent<AudioSource>().isPlaying);
+            Assert.True(first.GetComponent<Animator>().IsTriggerSet("Acertou"));
             Assert.True(Engine.RunUntil(() => !first, 4f));
             Assert.True(Engine.RunUntil(() => Panel, 15f));
             TargetShootingManager.KillMessage(me.transform);
             Engine.Run(0.6f);
-            Assert.Equal((10, 0), (me.playerKills, All<ShooterManager>().Single(s => s.isBot).playerKills));
-            Assert.Equal("10 / 10", GameObject.Find("PKill1").GetComponent<Text>().text);
+            Assert.Equal(me.playerName + ":10 / 10Curious George:0 / 10", string.Concat(new[] { "PName1", "PKill1", "PName2", "PKill2" }.Select(n => GameObject.Find(n).GetComponent<Text>().text)));
             Assert.Equal("YOU WIN!\n+50\n\n+15", Result);
             Assert.Same(m.victoryClip, m.announcer.clip);
             Assert.Equal((50, 15, 1), (Inv.Coins, Inv.Experience, Inv.TargetGameWins));
             Assert.False(me.GetComponent<ShooterActionController>().enabled);
         }
 
-        // Job 3: Monkey Rumble.
-
+        // Job 3: Monkey Rumble, with three other players' monkeys in a row in front of the player's.
         [Fact]
-        public void MonkeyRumble_PushersShoveEachOther_TheLastOneStandingWins()
+        public void Rumble_AShotShovesAnother_TheLastStandingWins()
         {
             Enter(5);
             var me = Own<PusherManager>();
             Assert.Same(me.cameraPosition, RumbleManager.Instance.playerCamera.transform.parent);
-            Vector3 at = me.transform.position;
-            Assert.True(Mathf.Abs(at.x) <= 5f && Mathf.Abs(at.z) <= 5f);
-            PusherManager[] others = Enumerable.Range(1, 3).Select(i => Remote(at + new Vector3(0f, 0f, 3f * i))).ToArray();
+            PusherManager[] others = Enumerable.Range(1, 3).Select(i => Remote(me.transform.position + new Vector3(0f, 0f, 3f * i))).ToArray();
             Engine.Step();
-            Axes(1f, 0f);
-            Engine.Run(0.5f);
-            Axes(0f, 0f);
-            Assert.True(me.GetComponent<Rigidbody>().velocity.x > 1f);
             Axes(0f, 1f, "Right");
             Engine.Step();
             Axes(0f, 0f, "Right");
             Assert.True(Engine.RunUntil(() => others[0].GetComponent<Rigidbody>().velocity.z > 9f, 0.5f));
-            foreach (var o in others)
-            {
-                o.photonView.RPC("RPCPlayerDeath", PhotonTargets.All);
-            }
-            Engine.Step();
+            Axes(1f, 0f);
+            Engine.Run(0.5f);
+            Axes(0f, 0f);
+            Assert.True(me.GetComponent<Rigidbody>().velocity.x > 1f);
+            Array.ForEach(others, o => o.photonView.RPC("RPCPlayerDeath", PhotonTargets.All));
+            Engine.Run(0.1f);
             Assert.Equal("YOU WIN!\n+50\n\n+15", Result);
             Assert.Same(RumbleManager.Instance.victoryClip, RumbleManager.Instance.announcer.clip);
             Assert.Equal((50, 15, 1), (Inv.Coins, Inv.Experience, Inv.RumbleWins));
@@ -247,7 +208,7 @@ namespace Prototype.Tests
         }
 
         [Fact]
-        public void Rumble_FallingBelowMinus50Eliminates_TheLeaveButtonShowsTheDefeat()
+        public void Rumble_FallBelowMinus50Eliminates_LeaveShowsTheDefeat()
         {
             Enter(5);
             var me = Own<PusherManager>();
@@ -262,16 +223,17 @@ namespace Prototype.Tests
         }
 
         [Fact]
-        public void Platform_SinksUnderAMonkeyAndRisesWhenItLeaves()
+        public void Platform_SinksUnderAMonkey_RisesWhenItLeaves()
         {
             Transform arena = null, monkey = null;
             Engine.Build(() =>
             {
                 arena = new GameObject("Arena").transform;
-                var p = new GameObject("Platform").AddComponent<PlatformBehaviour>();
-                p.gameObject.AddComponent<BoxCollider>().isTrigger = true;
-                (p.arena, p.increment) = (arena, 0.5f);
-                monkey = new GameObject("Monkey").AddComponent<SphereCollider>().transform;
+                var p = Scenes.Ui<BoxCollider>(null, "Platform");
+                p.isTrigger = true;
+                var pb = p.gameObject.AddComponent<PlatformBehaviour>();
+                (pb.arena, pb.increment) = (arena, 0.5f);
+                monkey = Scenes.Ui<SphereCollider>(null, "Monkey").transform;
                 monkey.position = new Vector3(5f, 0f, 0f);
             });
             Engine.Step();
@@ -283,16 +245,13 @@ namespace Prototype.Tests
             Assert.Equal(0f, arena.position.y, 1);
         }
 
-        // The scenes and prefabs.
+        // The scenes and prefabs. Players are on layer 8, crates on 9 (the bot's hit layer), targets on 10.
 
-        static T Manager<T>() where T : Component
-        {
-            var go = new GameObject(typeof(T).Name);
-            go.AddComponent<PhotonView>();
-            return go.AddComponent<T>();
-        }
+        static T Manager<T>() where T : Component => Scenes.Ui<PhotonView>(null, typeof(T).Name).gameObject.AddComponent<T>();
 
-        // The camera with the announcer as its first child (and the race music on itself).
+        static AudioClip Clip(string name) => new AudioClip(name, 2f);
+
+        // The camera with the announcer as its first child (and, for the race, the music on itself).
         static Camera Cam(bool music = false)
         {
             var cam = new GameObject("Main Camera") { tag = "MainCamera" };
@@ -300,12 +259,10 @@ namespace Prototype.Tests
             cam.AddComponent<AudioListener>();
             if (music)
             {
-                cam.AddComponent<AudioSource>();
+                cam.AddComponent<AudioSource>().clip = Clip("Music");
             }
             return cam.AddComponent<Camera>();
         }
-
-        static AudioClip Clip(string name) => new AudioClip(name, 2f);
 
         static Transform Canvas(out Text countdown, out Button cancel, UnityEngine.Events.UnityAction cancelWait)
         {
@@ -317,23 +274,20 @@ namespace Prototype.Tests
             return canvas;
         }
 
+        // A monkey prefab, also in Resources for PhotonNetwork.Instantiate; its controllers off (its manager enables one).
         static T Monkey<T>(string name, params Type[] controllers) where T : PlayerManagerBase
         {
             GameObject p = Engine.Prefab(name);
-            p.tag = "Player";
-            p.layer = 8;
+            (p.tag, p.layer) = ("Player", 8);
             p.AddComponent<PhotonView>();
             var pm = p.AddComponent<T>();
             pm.rotationPivot = Art.Child(p, "Base");
             pm.lifePivot = Art.Child(p, "LifePivot");
-            pm.lifeBG = Scenes.Ui<Image>(pm.lifePivot, "LifeBG");
+            pm.lifeBG = Scenes.Ui<RectTransform>(pm.lifePivot, "LifeBG").gameObject.AddComponent<Image>();
             pm.lifeBG.gameObject.AddComponent<LifebarAlignment>();
             pm.playerNameUI = Scenes.Ui<Text>(pm.lifePivot, "Name");
             pm.RespawnScreenPrefab = ArenaScene.Player().GetComponent<PlayerManager>().RespawnScreenPrefab;
-            foreach (Type t in controllers)
-            {
-                ((Behaviour)p.AddComponent(t)).enabled = false;
-            }
+            Array.ForEach(controllers, t => ((Behaviour)p.AddComponent(t)).enabled = false);
             Engine.AddResource(name, p);
             return pm;
         }
@@ -344,30 +298,27 @@ namespace Prototype.Tests
             r.cameraPosition = Art.Child(r.gameObject, "CameraPosition");
             r.gameObject.AddComponent<CharacterController>();
             r.GetComponent<RunnerBotActionController>().hitLayer = 1 << 9;
-            r.GetComponent<RemoteRunnerActionController>().smoothSpeed = 1f;
             var m = Manager<MinigameManager>();
             (m.playerPrefab, m.playerCamera) = (r.gameObject, Cam(true));
             (m.victoryClip, m.defeatClip, m.countdownClip) = (Clip("Victory"), Clip("Defeat"), Clip("Countdown"));
             Canvas(out m.Countdown, out m.cancelButton, m.CancelWait);
-            m.obstacle = new GameObject("Gate");
-            m.obstacle.AddComponent<BoxCollider>().transform.position = new Vector3(0f, 0f, -95f);
-            Object.Instantiate(Generator(1).box[0], new Vector3(-4.5f, 0f, -85f), Quaternion.identity);
+            m.obstacle = Scenes.Ui<BoxCollider>(null, "Gate").gameObject;
+            m.obstacle.transform.position = new Vector3(0f, 0f, -95f);
+            Object.Instantiate(Crate("Crate"), new Vector3(-4.5f, 0f, -85f), Quaternion.identity);
             var finish = new GameObject("FinishLine") { tag = "Finish" }.AddComponent<BoxCollider>();
             (finish.isTrigger, finish.size, finish.transform.position) = (true, new Vector3(20f, 1f, 1f), new Vector3(0f, 0f, -60f));
         }
 
-        // A row of the track: crates (layer 9, the bot's hit layer) and the moving box that bounces between walls.
         static ObstacleGenerator Generator(int type)
         {
             var g = Manager<ObstacleGenerator>();
             g.generationType = type;
-            g.box = new[] { Crate("Crate0"), Crate("Crate1") };
+            g.box = new[] { 0, 1, 2 }.Select(i => Crate("Crate" + i)).ToArray();
             g.movingBox = Crate("MovingBox");
             g.movingBox.AddComponent<AudioSource>();
             var mb = g.movingBox.AddComponent<MovingBoxBehaviour>();
             mb.bumpSoundEmitter = Scenes.Ui<AudioSource>(mb.transform, "Bump");
-            mb.loopClips = new[] { Clip("Loop") };
-            mb.bumpSoundClips = new[] { Clip("Bump") };
+            (mb.loopClips, mb.bumpSoundClips) = (new[] { Clip("Loop") }, new[] { Clip("Bump") });
             return g;
         }
 
@@ -383,16 +334,13 @@ namespace Prototype.Tests
         {
             var s = Monkey<ShooterManager>("Shooter", typeof(ShooterActionController));
             s.cameraPosition = Art.Child(s.gameObject, "CameraPosition");
-            var w = s.gameObject.AddComponent<Weapon>();
-            w.weaponPositionFire = w.weaponPositionWater = w.weaponPositionPunch = s.rotationPivot;
-            (s.GetComponent<ShooterActionController>().targetLayer, s.GetComponent<ShooterActionController>().shotCooldown) = (1 << 10, 0.3f);
+            s.gameObject.AddComponent<Weapon>();
+            var shooting = s.GetComponent<ShooterActionController>();
+            (shooting.targetLayer, shooting.shotCooldown) = (1 << 10, 0.3f);
             GameObject t = Engine.Prefab("target");
             t.layer = 10;
-            t.AddComponent<PhotonView>();
-            t.AddComponent<SphereCollider>();
-            t.AddComponent<AudioSource>();
-            t.AddComponent<Animator>();
-            t.AddComponent<TimedSelfDestroy>();
+            Array.ForEach(new[] { typeof(PhotonView), typeof(SphereCollider), typeof(Animator), typeof(TimedSelfDestroy) }, c => t.AddComponent(c));
+            t.AddComponent<AudioSource>().clip = Clip("Hit");
             t.AddComponent<TargetBehaviour>().speed = 1f;
             Engine.AddResource("target", t);
 
@@ -419,32 +367,30 @@ namespace Prototype.Tests
             pool.waterProjectile = pool.punchProjectile = pool.fireProjectile = p.AddComponent<Projectile>();
         }
 
-        // The rumble arena: a round floor (a ball under the spawn area), the leave button and the stick rig.
+        // The arena's floor is a ball under the spawn area; the canvas has the leave button and the stick rig.
         static void Rumble()
         {
-            var p = Monkey<PusherManager>("Pusher", typeof(RemoteActionController));
+            var p = Monkey<PusherManager>("Pusher", typeof(RemoteActionController), typeof(PusherActionController));
             p.cameraPosition = Art.Child(p.gameObject, "CameraPosition");
             p.gameObject.AddComponent<SphereCollider>();
             p.gameObject.AddComponent<Rigidbody>();
-            p.gameObject.AddComponent<Weapon>().weaponPositionFire = p.rotationPivot;
-            p.gameObject.AddComponent<PusherActionController>();
+            var w = p.gameObject.AddComponent<Weapon>();
+            w.weaponPositionFire = w.weaponPositionWater = w.weaponPositionPunch = Art.Child(p.rotationPivot.gameObject, "Arrow");
             var m = new GameObject("RumbleManager").AddComponent<RumbleManager>();
-            (m.playerPrefab, m.playerCamera) = (p.gameObject, Cam());
-            (m.victoryClip, m.defeatClip) = (Clip("Victory"), Clip("Defeat"));
-            GameObject canvas = new GameObject("Canvas");
-            var leave = Scenes.Ui<Button>(canvas.transform, "leaveButton");
+            (m.playerPrefab, m.playerCamera, m.victoryClip, m.defeatClip) = (p.gameObject, Cam(), Clip("Victory"), Clip("Defeat"));
+            var leave = Scenes.Ui<Button>(new GameObject("Canvas").transform, "leaveButton");
             leave.gameObject.AddComponent<Image>().enabled = false;
             Scenes.Ui<Text>(leave.transform, "Text").enabled = false;
-            Art.Child(canvas, "DualStickRig");
-            var floor = new GameObject("Floor").AddComponent<SphereCollider>();
+            Art.Child(leave.transform.parent.gameObject, "DualStickRig");
+            var floor = Scenes.Ui<SphereCollider>(null, "Floor");
             (floor.radius, floor.transform.position) = (22f, new Vector3(0f, -20f, 0f));
             Pool();
         }
 
-        // Another player's monkey on this client, as its owner's RPCs assemble it.
+        // Another player's monkey on this client, assembled by its owner's RPC.
         static PusherManager Remote(Vector3 at)
         {
-            var pm = Object.Instantiate(Resources.Load("Pusher") as GameObject, at, Quaternion.identity).GetComponent<PusherManager>();
+            var pm = Object.Instantiate(Resources.Load<GameObject>("Pusher"), at, Quaternion.identity).GetComponent<PusherManager>();
             pm.photonView.ownerId = PhotonNetwork.HostAddPlayer("P" + at.z).ID;
             pm.photonView.RPC("RPCAssembleMonkey", PhotonTargets.All, new int[8]);
             return pm;

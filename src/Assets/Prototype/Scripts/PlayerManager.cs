@@ -337,6 +337,7 @@ namespace Prototype
 
                     weaponActionType = WeaponActionType.ShootOnAimRelease;
                     playerNameUI.text = playerName;
+                    GetComponent<PusherActionController>().enabled = true;
                 }
                 else
                 {
@@ -384,7 +385,7 @@ namespace Prototype
                 }
             }
 
-            if (aliveCount == 1 && !finished)
+            if (aliveCount == 1 && !finished && photonView.isMine)
             {
                 ShowDeathScreen();
                 finished = true;
@@ -569,6 +570,15 @@ namespace Prototype
             else
             {
                 RPCLifeDamage(weapon, attacker.position, damage);
+            }
+        }
+
+        // The shooter's client verifies its shot's hit (Projectile): the push goes to every client
+        public override void VerifyHit(PhotonPlayer target, WeaponType weaponType, int attackerId, int damage, float xPos, float zPos)
+        {
+            if (PhotonView.Find(attackerId) != null)
+            {
+                TakeHit(weaponType, PhotonView.Find(attackerId).transform, damage);
             }
         }
 
