@@ -474,6 +474,20 @@ namespace Prototype.Tests
         // Job 10: portals and scene changes.
 
         [Fact]
+        public void TheMenuMonkeyIdlesAfterTenSecondsWithoutInputAndMovingEndsIt()
+        {
+            Open();
+            Animator body = Player.GetComponent<PlayerManager>().BodyAnimator;
+            Engine.Run(9f);
+            Assert.False(body.GetBool("Idle"));
+            Engine.Run(2f);
+            Assert.True(body.GetBool("Idle"));
+            UnityStandardAssets.CrossPlatformInput.CrossPlatformInputManager.SetAxis("Horizontal", 1f);
+            Engine.Run(0.1f);
+            Assert.False(body.GetBool("Idle"));
+        }
+
+        [Fact]
         public void OnTheTutorialOnlyTheNextPortalLetsThePlayerIn()
         {
             Open(tutorial: true);
