@@ -250,6 +250,17 @@ namespace Prototype
 
         #endregion
 
+        // Os ids dos itens equipados no inventário, na ordem dos slots (corpo, rosto, pés, mão, cabeça, pescoço, especial)
+        public static int[] EquippedItemIds()
+        {
+            int[] ids = new int[8];
+            for (int i = 0; i < 7; i++)
+            {
+                ids[i] = int.Parse(BackendFacade.Instance.inventoryManager.equippedItems[(InventoryManager.SlotId)(i + 1)].Split('_')[1]);
+            }
+            return ids;
+        }
+
         protected int[] itemIds = new int[8];
     }
 
@@ -711,10 +722,7 @@ namespace Prototype
             {
                 #region Itens equipados
 
-                for (int i = 0; i < 7; i++)
-                {
-                    itemIds[i] = int.Parse(BackendFacade.Instance.inventoryManager.equippedItems[(InventoryManager.SlotId)(i + 1)].Split('_')[1]);
-                }
+                itemIds = EquippedItemIds();
 
                 #endregion
             }

@@ -32,10 +32,7 @@ namespace Prototype
 
                 if (photonView.isMine)
                 {
-                    for (int i = 0; i < 7; i++)
-                    {
-                        itemIds[i] = int.Parse(BackendFacade.Instance.inventoryManager.equippedItems[(InventoryManager.SlotId)(i + 1)].Split('_')[1]);
-                    }
+                    itemIds = EquippedItemIds();
                     RPCAssembleMonkey(itemIds);
                     photonView.RPC("RPCAssembleMonkey", PhotonTargets.AllBufferedViaServer, itemIds);
 
@@ -74,7 +71,7 @@ namespace Prototype
             }
         }
 
-        // The end of a minigame, paid as PusherManager pays it and shown on the respawn screen
+        // O fim do minigame, pago como no PusherManager e mostrado na tela de respawn
         protected void ShowMinigameResult(bool winner, AudioSource announcer, AudioClip victoryClip, AudioClip defeatClip)
         {
             DeathPanelManager panel = RespawnScreen.GetComponent<DeathPanelManager>();

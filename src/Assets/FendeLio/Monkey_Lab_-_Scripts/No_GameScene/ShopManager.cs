@@ -37,12 +37,7 @@ namespace Prototype
         // Veste o macaco da loja com os itens equipados no inventário
         public void AssembleMonkey()
         {
-            int[] itemIds = new int[7];
-            for (int i = 0; i < itemIds.Length; i++)
-            {
-                itemIds[i] = int.Parse(BackendFacade.Instance.inventoryManager.equippedItems[(InventoryManager.SlotId)(i + 1)].Split('_')[1]);
-            }
-
+            int[] itemIds = PlayerManagerBase.EquippedItemIds();
             Debug.Log("[ShopManager] Montando o macaco com os itens equipados.");
             playerManager.InstantiateModel(itemIds[6], itemIds);
         }
