@@ -77,6 +77,7 @@ namespace Prototype
         PlayerManager.inGame = false;
         PhotonNetwork.Disconnect();
         SceneManager.LoadScene("05LaunchScene");
+        FavName = BackendFacade.Instance.inventoryManager.FavName;
         PhotonNetwork.playerName = FavName;
         return;
       }

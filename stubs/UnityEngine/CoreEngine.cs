@@ -127,9 +127,19 @@ namespace UnityEngine
         {
             MethodInfo m = Find(target.GetType(), name, args.Length);
             if (m == null) return false;
-            object result = m.Invoke(target, args);
-            if (result is IEnumerator routine && target is MonoBehaviour mb) mb.StartCoroutine(routine);
+            Safely(() =>
+            {
+                object result = m.Invoke(target, BindingFlags.DoNotWrapExceptions, null, args, null);
+                if (result is IEnumerator routine && target is MonoBehaviour mb) mb.StartCoroutine(routine);
+            });
             return true;
+        }
+
+        // As the engine does, a script's exception is logged and the frame goes on with the next script.
+        static void Safely(Action a)
+        {
+            try { a(); }
+            catch (Exception e) { Debug.LogException(e); }
         }
 
         public static void Run(float seconds, float dt = 0.02f)
@@ -150,7 +160,7 @@ namespace UnityEngine
             Time.time += dt;
             var calls = later;
             later = new List<Action>();
-            foreach (var a in calls) a();
+            foreach (var a in calls) Safely(a);
 
             foreach (var mb in Behaviours().Where(b => b.enabled && !b.started && b.awoken && !b.destroyed))
             {
@@ -203,7 +213,9 @@ namespace UnityEngine
                 return;
             }
             co.frame = frame;
-            if (!co.routine.MoveNext())
+            bool more = false;
+            Safely(() => more = co.routine.MoveNext());
+            if (!more)
             {
                 Finish(co);
                 return;

@@ -137,7 +137,7 @@ namespace Prototype.Tests
         public void Laser_BlinksEveryIntervalAndBurnsWhoIsInItOncePerBlink_DyingCountsALaserDeath()
         {
             LaserGun gun = null;
-            PlayerManager me = Play(extra: () => gun = Gun(new Vector3(5f, 0f, 5f), 50));
+            PlayerManager me = Play(online: true, extra: () => gun = Gun(new Vector3(5f, 0f, 5f), 50));
             Go(me, new Vector3(5f, 0f, 5f));
             Assert.True(Engine.RunUntil(() => gun.laser.activeSelf, 1.1f));
             Engine.Step();
@@ -199,26 +199,52 @@ namespace Prototype.Tests
         // Job 7: offline bots.
 
         [Fact]
-        public void OfflineBots_FourComeFromThePoolAtOnceThenOneEverySixSeconds_ADeadOneIsReused()
+        public void OfflineBots_FourComeFromThePoolAtOnceThenOneEverySixSecondsUpToNine_ADeadOneIsReused()
         {
             Play(bots: true);
             Engine.Run(0.2f);
             PlayerManager[] bots = Bots;
             Assert.Equal(4, bots.Length);
             Assert.All(bots, b => Assert.True(b.isBot && b.alive && b.playerLife == 100 && OnArenaRing(b.transform.position) && b.GetComponent<BotActionController>().enabled));
-            foreach (var b in bots)
+            float start = Time.time;
+            while (Game.botCount < 9)
             {
-                b.GetComponent<BotActionController>().enabled = false;
+                System.Array.ForEach(Bots, b => b.GetComponent<BotActionController>().enabled = false);
+                Engine.Step(0.1f);
             }
+            Assert.InRange(Time.time - start, 30f, 30.5f);
             bots[0].TakeHit(W.Fire, null, 999);
             Engine.Step();
             Assert.False(bots[0].gameObject.activeSelf);
-            Assert.Equal(3, Bots.Length);
-            Engine.Run(5.5f);
-            Assert.Equal(3, Bots.Length);
-            Assert.True(Engine.RunUntil(() => Bots.Length == 4, 1f));
+            Assert.Equal(8, Bots.Length);
+            Engine.Run(5.5f, 0.1f);
+            Assert.Equal(8, Bots.Length);
+            Assert.True(Engine.RunUntil(() => Bots.Length == 9, 1f, 0.1f));
             Engine.Step();
             Assert.True(bots[0].alive && bots[0].playerLife == 100 && OnArenaRing(bots[0].transform.position));
+        }
+
+        // A bot that died following a pickup with no pad in sight is reused at full life: its first frame's error is
+        // logged, as the engine does, and it and the others play on.
+        [Fact]
+        public void OfflineBots_KeepPlayingPastAReusedBotThatWasFollowingAPickup()
+        {
+            PlayerManager me = Play(bots: true);
+            Engine.Run(0.2f);
+            PlayerManager bot = Bots[0];
+            var brain = bot.GetComponent<BotActionController>();
+            Go(me, bot.transform.position + new Vector3(3f, 0f, 0f));
+            bot.TakeHit(W.Brain, null, 70);
+            var state = typeof(BotActionController).GetField("botBehaviourState", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+            Assert.True(Engine.RunUntil(() => (int)state.GetValue(brain) == 7, 5f));
+            bot.TakeHit(W.Brain, null, 999);
+            Assert.True(Engine.RunUntil(() => bot.alive, 7f));
+            Assert.DoesNotContain(Debug.Lines, l => l.StartsWith("System.NullReferenceException"));
+            Engine.Step();
+            Assert.Contains(Debug.Lines, l => l.StartsWith("System.NullReferenceException"));
+            Vector3 at = bot.transform.position;
+            Engine.Run(0.5f);
+            Assert.NotEqual(at, bot.transform.position);
         }
 
         [Fact]

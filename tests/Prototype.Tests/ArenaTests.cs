@@ -177,7 +177,7 @@ namespace Prototype.Tests
             Aim(0f, 0f);
             Assert.Equal(1, Shots);
             Engine.Run(0.6f);
-            Assert.Equal(90, target.playerLife);
+            Assert.Equal((90, 0), (target.playerLife, Inv.ShotsHit));
             Assert.Equal(0.9f, target.lifeBar.fillAmount, 3);
             Assert.Equal(0, Shots);
             Assert.False(me.Animator.GetBool("Aiming"));
@@ -243,15 +243,15 @@ namespace Prototype.Tests
             PlayerManager prey = Monkey(new Vector3(0f, 0f, 0f), W.Water), killer = Monkey(new Vector3(4f, 0f, 0f), W.Fire);
             Kill(prey, me);
             Assert.False(prey.alive);
-            Assert.Equal(new[] { 1, 1 }, new[] { Inv.PlayerKills, Inv.KillsWeekly });
+            Assert.Equal(new[] { 0, 0 }, new[] { Inv.PlayerKills, Inv.KillsWeekly });
             Kill(me, killer);
             Assert.False(me.alive || Game.StickRig.activeSelf || me.RotationPivot.gameObject.activeSelf);
             DeathPanelManager panel = Panel;
             Assert.Equal("Eliminated by " + killer.playerName, panel.killerInfo.text);
             Engine.Run(5f);
             Assert.Equal(new[] { "1", "+10", "10/100" }, new[] { panel.deathMessage.text, panel.coinsMessage.text, panel.expText.text });
-            Assert.Equal(new[] { 10, 10, 1, 0 }, new[] { Inv.Coins, Inv.Experience, Inv.ShotDeaths, Inv.LaserDeaths });
-            Assert.Equal(1, PlayFabHost.LoggedIn.Statistics["kills"]);
+            Assert.Equal(new[] { 10, 10, 0, 0 }, new[] { Inv.Coins, Inv.Experience, Inv.ShotDeaths, Inv.LaserDeaths });
+            Assert.Equal((0, 10), (PlayFabHost.LoggedIn.Statistics["kills"], PlayFabHost.LoggedIn.Statistics["xp"]));
             panel.Play();
             Engine.Step();
             Assert.False(panel.gameObject.activeSelf);
@@ -267,7 +267,7 @@ namespace Prototype.Tests
             Kill(Monkey(Vector3.zero, W.Water), Monkey(new Vector3(4f, 0f, 0f), W.Fire));
             Kill(me, null, W.Brain);
             Assert.Equal("You were eliminated!", Panel.killerInfo.text);
-            Assert.Equal(new[] { 0, 0, 5, 1, 0, 0 }, new[] { Panel.receivedCoins, Panel.playerKills, Panel.receivedExp, Inv.LaserDeaths, Inv.ShotDeaths, Inv.PlayerKills });
+            Assert.Equal(new[] { 0, 0, 5, 0, 0, 0 }, new[] { Panel.receivedCoins, Panel.playerKills, Panel.receivedExp, Inv.LaserDeaths, Inv.ShotDeaths, Inv.PlayerKills });
         }
 
         [Theory]
@@ -277,9 +277,11 @@ namespace Prototype.Tests
         public void RespawnScreenButtonsLeaveTheArena(bool online, string button, string scene)
         {
             Kill(Play(online));
+            Assert.Equal(online ? 1 : 0, Inv.ShotDeaths);
             typeof(DeathPanelManager).GetMethod(button).Invoke(Panel, null);
             Engine.Step();
             Assert.Equal(scene, Scene);
+            Assert.Equal(Inv.FavName, PhotonNetwork.playerName);
             Assert.Equal(ConnectionState.Disconnected, PhotonNetwork.connectionState);
         }
 
@@ -295,17 +297,20 @@ namespace Prototype.Tests
             Engine.Run(0.6f);
             Assert.Equal(2, brains.BrainCount);
             Assert.Equal("200", Cell(5, "PKill"));
-            PlayerManager other = Monkey(me.transform.position + new Vector3(10f, 0f, 0f), W.Water);
+            PlayerManager other = Monkey(me.transform.position + new Vector3(10f, 0f, 0f), W.Water), dead = Monkey(Vector3.zero, W.Water);
+            Kill(dead);
             Kill(me, null, W.Brain);
             Assert.Equal(0, brains.BrainCount + me.playerBrains);
             Engine.Run(2f);
             foreach (GhostBrain g in Object.FindObjectsOfType<GhostBrain>())
             {
+                dead.transform.position = g.transform.position;
+                Engine.Step();
                 other.transform.position = g.transform.position;
                 Engine.Step();
             }
             Engine.Run(0.2f);
-            Assert.Equal(2, other.playerBrains);
+            Assert.Equal((2, 0), (other.playerBrains, dead.playerBrains));
             Assert.Equal(2, Object.FindObjectsOfType<GhostBrain>().Count(g => g.transform.IsChildOf(other.transform)));
             Assert.Equal(2, Object.FindObjectsOfType<GhostBrain>().Length);
         }
@@ -372,7 +377,7 @@ namespace Prototype.Tests
             me.transform.position = Vector3.zero;
             Engine.Step();
             Assert.Equal(100, me.playerLife);
-            Assert.Equal(1, Inv.HealthRefills);
+            Assert.Equal(0, Inv.HealthRefills);
             Assert.True(pad.inactive);
             Assert.False(pad.modelUtility.activeSelf);
             me.transform.position = new Vector3(0f, 0f, -3f);
@@ -396,7 +401,7 @@ namespace Prototype.Tests
             Engine.Run(1.6f);
             Assert.Equal(W.Fire, me.currentWeapon);
             Assert.Equal(0f, Timer(pad).alpha);
-            Assert.Equal(2, Inv.WeaponChanges);
+            Assert.Equal(0, Inv.WeaponChanges);
             Assert.Same(Game.fireHUD, Row(5, "PWeapon").GetComponent<Image>().sprite);
         }
 

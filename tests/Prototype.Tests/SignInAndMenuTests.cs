@@ -245,10 +245,13 @@ namespace Prototype.Tests
             account.Statistics["level"] = 3;
             account.Statistics["xp"] = 700;
             account.Statistics["kills"] = 9;
+            account.Statistics["killsWeekly"] = 2;
+            account.Statistics["averagePing"] = 80;
             Open();
             Assert.Equal(new[] { "Kong", "120", "7", "3", "700/1500" }, new[] { Menu.playerNameUI.text, Menu.coinsText.text, Menu.gemsText.text, Menu.levelText.text, Menu.experienceText.text });
             Assert.Equal(0.7f / 1.5f, Menu.levelSlider.value, 3);
             Assert.Equal((2, PlayerManagerBase.WeaponType.Fire, 9, "neck_2"), (Inv.ItensAcquired, Inv.WeaponId, Inv.PlayerKills, Inv.equippedItems[Slot.neck]));
+            Assert.Equal((2, 80), (Inv.KillsWeekly, Inv.AveragePing));
             Assert.Equal("Body3(Clone)", Player.GetComponentInChildren<MonkeyEquipmentManager>().bodySlot.GetChild(0).name);
             Assert.Contains("body_3 [x]", Inv.ToString());
             Assert.Contains("feet_5 [  ]", Inv.ToString());
@@ -378,6 +381,11 @@ namespace Prototype.Tests
 
             PlayFabHost.Reachable = false;
             Click("RankingAroundMe");
+            Assert.True(Engine.RunUntil(() => !Shown("Loading"), 1f));
+            PlayFabHost.Reachable = true;
+            Click("RankingTop");
+            Engine.Step();
+            PlayFabHost.Reachable = false;
             Assert.True(Engine.RunUntil(() => !Shown("Loading"), 1f));
             PlayFabHost.Reachable = true;
             Click("RankingAroundMe");

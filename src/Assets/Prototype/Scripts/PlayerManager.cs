@@ -702,6 +702,15 @@ namespace Prototype
             }
         }
 
+        // Its statistics count under the first commit's rule: never a bot, and only the view this client owns online
+        private bool CountsStatistics
+        {
+            get
+            {
+                return !isBot && photonView.isMine;
+            }
+        }
+
         #region UNITY LIFETIME
 
         void Start()
@@ -795,7 +804,7 @@ namespace Prototype
 
         void Update()
         {
-            if (initialized && m_alive && OwnPlayer)
+            if (initialized && m_alive && CountsStatistics)
             {
                 playTime += Time.deltaTime;
             }
@@ -888,7 +897,7 @@ namespace Prototype
             m_playerLife = m_maxPlayerLife;
             UpdateLifeBar();
 
-            if (OwnPlayer)
+            if (CountsStatistics)
             {
                 BackendFacade.Instance.inventoryManager.HealthRefills++;
             }
@@ -918,7 +927,7 @@ namespace Prototype
 
         public void WeaponChange(WeaponType weapon)
         {
-            if (initialized && weapon != currentWeapon && OwnPlayer)
+            if (initialized && weapon != currentWeapon && CountsStatistics)
             {
                 BackendFacade.Instance.inventoryManager.WeaponChanges++;
             }
@@ -1029,11 +1038,11 @@ namespace Prototype
             PlayerManager killer = attacker != null ? attacker.GetComponent<PlayerManager>() : null;
             if (weapon != WeaponType.Brain)
             {
-                if (OwnPlayer)
+                if (CountsStatistics)
                 {
                     BackendFacade.Instance.inventoryManager.ShotsTaken++;
                 }
-                if (killer != null && killer.OwnPlayer)
+                if (killer != null && killer.CountsStatistics)
                 {
                     BackendFacade.Instance.inventoryManager.ShotsHit++;
                 }
@@ -1052,6 +1061,7 @@ namespace Prototype
         private void PlayerDeath(WeaponType weapon, PlayerManager killer)
         {
             m_alive = false;
+            controller.enabled = false;
             Debug.Log("[PlayerManager] " + playerName + " morreu" + (killer != null ? " (" + killer.playerName + ")." : "."));
 
             GhostBrainManager brains = GetComponentInChildren<GhostBrainManager>();
@@ -1070,7 +1080,7 @@ namespace Prototype
             if (killer != null && killer != this)
             {
                 killer.lifeKills++;
-                if (killer.OwnPlayer)
+                if (killer.CountsStatistics)
                 {
                     BackendFacade.Instance.inventoryManager.PlayerKills++;
                     BackendFacade.Instance.inventoryManager.KillsWeekly++;
@@ -1080,11 +1090,11 @@ namespace Prototype
 
             if (OwnPlayer)
             {
-                if (weapon == WeaponType.Brain)
+                if (CountsStatistics && weapon == WeaponType.Brain)
                 {
                     BackendFacade.Instance.inventoryManager.LaserDeaths++;
                 }
-                else
+                else if (CountsStatistics)
                 {
                     BackendFacade.Instance.inventoryManager.ShotDeaths++;
                 }
@@ -1105,6 +1115,7 @@ namespace Prototype
             if (isBot && BotPool.Instance && transform.parent == BotPool.Instance.transform)
             {
                 BotPool.Instance.PoolDestroy(this);
+                GameManager.Instance.botAmount--;
             }
         }
 
@@ -1188,6 +1199,7 @@ namespace Prototype
 
             m_playerLife = m_maxPlayerLife;
             m_alive = true;
+            controller.enabled = true;
             lifeKills = 0;
             rotationPivot.gameObject.SetActive(true);
             if (lifePivot)

@@ -495,7 +495,7 @@ namespace Prototype
                     }
                 }
                 var statisticRequest = new GetPlayerStatisticsRequest();
-                statisticRequest.StatisticNames = new List<string> { "xp", "kills", "level", "raceWins", "targetGameWins", "rumbleWins", "acidDeaths", "laserDeaths", "shotDeaths", "itensAcquired", "shotsFired", "shotsHit", "shotsTaken", "distanceWalked", "playTime", "trapsActivated", "trapsTriggered", "weaponChanges", "healthRefills", "timesTeleported" };
+                statisticRequest.StatisticNames = new List<string> { "xp", "kills", "killsWeekly", "level", "raceWins", "targetGameWins", "rumbleWins", "acidDeaths", "laserDeaths", "shotDeaths", "itensAcquired", "shotsFired", "shotsHit", "shotsTaken", "distanceWalked", "playTime", "trapsActivated", "trapsTriggered", "weaponChanges", "healthRefills", "timesTeleported", "averagePing" };
                 PlayFabClientAPI.GetPlayerStatistics(statisticRequest, (result2) =>
                 {
                     BackendFacade.Instance.Log("InventoryManager.LoadPlayfabPlayerData", "Estatísticas obtidas do backend.");
@@ -1045,6 +1045,7 @@ namespace Prototype
                         {
                             BackendFacade.Instance.Log("InventoryManager.GetRanking", error.GenerateErrorReport(), true);
                             BackendFacade.Instance.Log("InventoryManager.GetRanking", "ERRO ao receber o ranking de " + statisticName + ".");
+                            callbackAfterError?.Invoke();
                         }
                         );
                     }
@@ -1100,6 +1101,7 @@ namespace Prototype
                         {
                             BackendFacade.Instance.Log("InventoryManager.GetRanking", error.GenerateErrorReport(), true);
                             BackendFacade.Instance.Log("InventoryManager.GetRanking", "ERRO ao receber o ranking de " + statisticName + ".");
+                            callbackAfterError?.Invoke();
                         }
                         );
                     }
