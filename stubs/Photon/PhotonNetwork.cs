@@ -1,6 +1,9 @@
 // Stand-in for Photon PUN's PhotonNetwork (Exit Games): an in-process server with one local client. Lobbies and rooms
 // are lists held here; the server's answers (OnConnectedToMaster, OnJoinedLobby, OnJoinedRoom, the join/create failures)
-// reach every live script on the next frame. Host API: ServerReachable, HostAddRoom, HostAddPlayer, HostRemovePlayer.
+// reach every live script on the next frame; a connect with no answer fails after 10 s. In a room, the observed scripts
+// of each view are serialized sendRateOnSerialize times a second (PhotonView.HostSent). The master's LoadLevel is the
+// room's level, which a joiner loads when automaticallySyncScene is on. Host API: ServerReachable, Ping, HostAddRoom,
+// HostAddPlayer, HostInstantiate, HostRemovePlayer (its objects are destroyed).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -10,8 +13,9 @@ using UnityEngine.SceneManagement;
 
 public static class PhotonNetwork
 {
-    // Host: false makes the server silent (connects and requests are never answered).
+    // Host: false makes the server silent (connects and requests are never answered); Ping is the round-trip time in ms.
     public static bool ServerReachable;
+    public static int Ping;
     public static bool autoJoinLobby, automaticallySyncScene;
     public static int sendRate, sendRateOnSerialize;
     public static AuthenticationValues AuthValues;
@@ -24,10 +28,12 @@ public static class PhotonNetwork
     static string lobby;
     static bool inLobby;
     static int pending, session, lastViewId;
+    static float connectTimeout, nextSerialize;
 
     static PhotonNetwork()
     {
         Engine.Resetting += Clear;
+        Engine.FrameEnded += Tick;
         Clear();
     }
 
@@ -47,7 +53,8 @@ public static class PhotonNetwork
         rooms = new List<Room>();
         lobby = "";
         inLobby = false;
-        pending = lastViewId = 0;
+        pending = lastViewId = Ping = 0;
+        nextSerialize = 0f;
         session++;
     }
 
@@ -56,7 +63,7 @@ public static class PhotonNetwork
     public static bool isMasterClient { get { return room != null && room.players[0] == player; } }
     public static string playerName { get { return player.NickName; } set { player.NickName = value; } }
 
-    public static int GetPing() { return 0; }
+    public static int GetPing() { return Ping; }
 
     public static void ConnectUsingSettings(string gameVersion)
     {
@@ -66,6 +73,7 @@ public static class PhotonNetwork
             return;
         }
         connectionState = ConnectionState.Connecting;
+        connectTimeout = Time.time + 10f;
         Answer(() =>
         {
             connectionState = ConnectionState.Connected;
@@ -145,6 +153,10 @@ public static class PhotonNetwork
 
     public static void LoadLevel(string levelName)
     {
+        if (automaticallySyncScene && isMasterClient)
+        {
+            room.level = levelName;
+        }
         SceneManager.LoadScene(levelName);
     }
 
@@ -173,10 +185,10 @@ public static class PhotonNetwork
         UnityEngine.Object.Destroy(targetView.gameObject);
     }
 
-    // Host: a room made by other clients, with that many (remote) players in it.
-    public static Room HostAddRoom(string name, string lobby, int maxPlayers, int players)
+    // Host: a room made by other clients, with that many (remote) players in it and the level its master loaded.
+    public static Room HostAddRoom(string name, string lobby, int maxPlayers, int players, string level = null)
     {
-        var r = new Room(name, lobby ?? "", (byte)maxPlayers);
+        var r = new Room(name, lobby ?? "", (byte)maxPlayers) { level = level };
         for (int i = 0; i < players; i++)
         {
             r.Add(new PhotonPlayer(false, "Player " + (i + 1)));
@@ -195,10 +207,20 @@ public static class PhotonNetwork
         return p;
     }
 
+    // Host: another player's client instantiates a prefab: the copy here is owned by that player.
+    public static GameObject HostInstantiate(PhotonPlayer p, string prefabName, Vector3 position, Quaternion rotation)
+    {
+        return Spawn(prefabName, position, rotation, p.ID);
+    }
+
     public static void HostRemovePlayer(PhotonPlayer p)
     {
         if (room != null && !p.IsLocal && room.players.Remove(p))
         {
+            foreach (PhotonView v in views.Values.Where(v => v && v.ownerId == p.ID).ToList())
+            {
+                UnityEngine.Object.Destroy(v.gameObject);
+            }
             Tell("OnPhotonPlayerDisconnected", p);
         }
     }
@@ -262,6 +284,25 @@ public static class PhotonNetwork
         }
     }
 
+    // Each frame: a connect left unanswered fails after its timeout; in a room, the views are serialized at the send rate.
+    static void Tick()
+    {
+        if (connectionState == ConnectionState.Connecting && Time.time >= connectTimeout)
+        {
+            connectionState = ConnectionState.Disconnected;
+            Engine.Broadcast("OnFailedToConnectToPhoton");
+        }
+        if (room == null || Time.time < nextSerialize)
+        {
+            return;
+        }
+        nextSerialize = Time.time + 1f / sendRateOnSerialize;
+        foreach (PhotonView v in views.Values.Where(v => v && v.gameObject.activeInHierarchy).ToList())
+        {
+            v.Serialize();
+        }
+    }
+
     static bool OnMaster(string op)
     {
         if (connected && room == null)
@@ -300,6 +341,10 @@ public static class PhotonNetwork
         r.Add(player);
         room = r;
         inLobby = false;
+        if (automaticallySyncScene && r.level != null)
+        {
+            SceneManager.LoadScene(r.level);
+        }
         Engine.Broadcast("OnJoinedRoom");
     }
 }

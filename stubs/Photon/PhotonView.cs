@@ -1,5 +1,6 @@
 // Stand-in for Photon PUN's PhotonView, Photon.MonoBehaviour and the GetPhotonView() extension (Exit Games): a networked
-// object's id and owner, and RPCs that call the [PunRPC] methods of its GameObject's scripts for the one local client.
+// object's id and owner, RPCs that call the [PunRPC] methods of its GameObject's scripts for the one local client, and
+// the serialization of its observed (IPunObservable) scripts.
 using System;
 using System.Reflection;
 using UnityEngine;
@@ -22,6 +23,10 @@ public class PhotonView : Photon.MonoBehaviour
     public int viewID;
     public int ownerId;
 
+    // Host: what the owner's observed scripts sent at the last serialization: written here for this client's views, and
+    // handed in by the host for another player's view, as that player's client sends it.
+    public object[] HostSent;
+
     // The player who owns the view while in a room; null for scene objects, offline, or when the owner left.
     public PhotonPlayer owner { get { return PhotonNetwork.PlayerWithId(ownerId); } }
 
@@ -43,6 +48,25 @@ public class PhotonView : Photon.MonoBehaviour
             viewID = PhotonNetwork.NewViewId();
         }
         PhotonNetwork.views[viewID] = this;
+    }
+
+    // Writes the observed scripts when the view is this client's, else reads them from what its owner last sent.
+    internal void Serialize()
+    {
+        var stream = isMine ? new PhotonStream(true) : HostSent != null ? new PhotonStream(HostSent) : null;
+        IPunObservable[] observed = GetComponents<IPunObservable>();
+        if (stream == null || observed.Length == 0)
+        {
+            return;
+        }
+        foreach (IPunObservable o in observed)
+        {
+            Engine.Safely(() => o.OnPhotonSerializeView(stream, new PhotonMessageInfo()));
+        }
+        if (isMine)
+        {
+            HostSent = stream.Sent;
+        }
     }
 
     public static PhotonView Find(int viewID)

@@ -44,6 +44,7 @@ public class RoomInfo
 {
     internal readonly List<PhotonPlayer> players = new List<PhotonPlayer>();
     internal readonly string lobby;
+    internal string level;
     int lastActor;
 
     internal RoomInfo(string name, string lobby, byte maxPlayers)
@@ -90,6 +91,13 @@ public class PhotonStream
     {
         isWriting = write;
     }
+
+    internal PhotonStream(object[] sent) : this(false)
+    {
+        Array.ForEach(sent, data.Enqueue);
+    }
+
+    internal object[] Sent { get { return data.ToArray(); } }
 
     public void SendNext(object obj) { data.Enqueue(obj); }
     public object ReceiveNext() { return data.Dequeue(); }

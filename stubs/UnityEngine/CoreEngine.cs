@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine's player loop, coroutines, Time, scenes (SceneManager) and Resources: the host
-// (example or test) builds scenes in code and calls Engine.Step to run frames. Not the engine.
+// (example or test) builds scenes in code and calls Engine.Step to run frames; as in Unity, a script's exception is
+// logged and the frame goes on. Not the engine.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -136,7 +137,7 @@ namespace UnityEngine
         }
 
         // As the engine does, a script's exception is logged and the frame goes on with the next script.
-        static void Safely(Action a)
+        internal static void Safely(Action a)
         {
             try { a(); }
             catch (Exception e) { Debug.LogException(e); }

@@ -506,6 +506,7 @@ namespace Prototype.Tests
         public void LifeBarsAndNamesFloatOverEachMonkeyOnScreen_ThePingShowsOnline()
         {
             PlayerManager me = Play(online: true);
+            PhotonNetwork.Ping = 120;
             me.cameraPosition.localPosition = new Vector3(0f, 10f, -10f);
             me.cameraPosition.localRotation = Quaternion.Euler(45f, 0f, 0f);
             PlayerManager bot = Monkey(me.transform.position + new Vector3(5f, 0f, 0f), W.Fire);
@@ -518,7 +519,7 @@ namespace Prototype.Tests
             Assert.True(botName.anchoredPosition.x > 800f);
             Go(bot, bot.transform.position + new Vector3(0f, 0f, 5f));
             Assert.True(botBar.anchorMin.y > 0.6f && botName.anchoredPosition.y > 420f);
-            Assert.Equal("0ms", Game.pingText.GetComponent<Text>().text);
+            Assert.Equal("120ms", Game.pingText.GetComponent<Text>().text);
         }
 
         [Fact]

@@ -86,6 +86,36 @@ namespace Prototype.Tests
             Assert.Equal(2, Object.FindObjectsOfType<PlayerManager>().Count(p => p.isBot));
         }
 
+        // Another player's monkey follows what its client sends, under RemoteActionController, and goes when it leaves.
+        [Fact]
+        public void AnotherPlayersMonkey_FollowsTheStreamItsClientSends_AndGoesWhenThePlayerLeaves()
+        {
+            PlayerManager me = Play(online: true);
+            PhotonPlayer ana = PhotonNetwork.HostAddPlayer("Ana");
+            var copy = PhotonNetwork.HostInstantiate(ana, "Player", Vector3.zero, Quaternion.identity).GetComponent<PlayerManager>();
+            void Feed(float seconds)
+            {
+                for (float t = 0f; t < seconds; t += 0.02f)
+                {
+                    Engine.Step();
+                    copy.photonView.HostSent = me.photonView.HostSent;
+                }
+            }
+            Feed(0.1f);
+            Assert.True(copy.GetComponent<RemoteActionController>().enabled && !copy.isBot);
+            Assert.Equal("Ana", copy.playerNameUI.text);
+            CrossPlatformInputManager.SetAxis("Horizontal", 1f);
+            Feed(1.5f);
+            Assert.True(copy.isMoving && copy.transform.position.x > me.transform.position.x - 3.5f);
+            CrossPlatformInputManager.SetAxis("Horizontal", 0f);
+            Feed(0.5f);
+            Assert.Equal(me.transform.position, copy.transform.position);
+            Assert.Equal(me.RotationPivot.eulerAngles.y, copy.currentRotation);
+            PhotonNetwork.HostRemovePlayer(ana);
+            Engine.Step();
+            Assert.True(copy == null);
+        }
+
         [Fact]
         public void ScoreTable_TopFiveByBrainsTimes100WithWeaponColour_AndTheOwnRowLast()
         {

@@ -46,34 +46,44 @@ namespace Prototype.Tests
             Assert.Equal(isFirst, PlayerPrefs.GetInt("isFirst"));
         }
 
+        // The lobby by the mode and the ping; the joiner loads the level that the room's master loaded.
         [Theory]
-        [InlineData(1, "classic_mode_1.0_under180")]
-        [InlineData(2, "hardcore_mode_1.0_under180")]
-        [InlineData(3, "monkey_race_1.0")]
-        [InlineData(4, "target_shooting_1.0_under180")]
-        [InlineData(5, "monkey_rumble_1.0_under180")]
-        public void JoinsTheModeLobbysRoomWithOnePlayerBeforeAnyOther(int mode, string lobby)
+        [InlineData(1, 0, "classic_mode_1.0_under180", "05")]
+        [InlineData(2, 180, "hardcore_mode_1.0_over180", "05")]
+        [InlineData(3, 200, "monkey_race_1.0", "MonkeyRace")]
+        [InlineData(4, 179, "target_shooting_1.0_under180", "TargetShootingMerkel")]
+        [InlineData(5, 200, "monkey_rumble_1.0_over180", "MonkeyRumble")]
+        public void JoinsTheModeLobbysRoomWithOnePlayerBeforeAnyOther_AndLoadsItsLevel(int mode, int ping, string lobby, string scene)
         {
-            PhotonNetwork.HostAddRoom("elsewhere", "other_lobby", 5, 1);
-            PhotonNetwork.HostAddRoom("two", lobby, 5, 2);
-            PhotonNetwork.HostAddRoom("waiting", lobby, 5, 1);
+            PhotonNetwork.Ping = ping;
+            PhotonNetwork.HostAddRoom("elsewhere", "other_lobby", 5, 1, "05");
+            PhotonNetwork.HostAddRoom("two", lobby, 5, 2, scene);
+            PhotonNetwork.HostAddRoom("waiting", lobby, 5, 1, scene);
             Launch(mode);
             Step(() => PhotonNetwork.room != null);
             Assert.Equal("waiting", PhotonNetwork.room.Name);
             Assert.False(PhotonNetwork.isMasterClient);
             Engine.Step();
-            Assert.Equal("05LaunchScene", SceneManager.GetActiveScene().name);
+            Assert.Equal(scene, SceneManager.GetActiveScene().name);
         }
 
+        // The connect fails after 10 s, the launch scene goes back to login after 20 s, and a later try connects.
         [Fact]
-        public void ServerUnreachable_BackToLoginAfter20Seconds()
+        public void ServerUnreachable_BackToLoginAfter20Seconds_ThenMatchmakingWorksAgain()
         {
             PhotonNetwork.ServerReachable = false;
             Launch(1);
-            Engine.Run(19.5f);
+            Engine.Run(9.9f);
+            Assert.Equal(ConnectionState.Connecting, PhotonNetwork.connectionState);
+            Engine.Run(0.2f);
+            Assert.Equal(ConnectionState.Disconnected, PhotonNetwork.connectionState);
+            Engine.Run(9.4f);
             Assert.Equal("05LaunchScene", SceneManager.GetActiveScene().name);
             Step(() => SceneManager.GetActiveScene().name == "login");
             Assert.Equal("Conexão perdida, tentando se reconectar", TipGenerator.previousText);
+            PhotonNetwork.ServerReachable = true;
+            Launch(1);
+            Step(() => SceneManager.GetActiveScene().name == "05");
         }
 
         [Fact]

@@ -390,8 +390,7 @@ namespace Prototype.Tests
         // Another player's monkey on this client, assembled by its owner's RPC.
         static PusherManager Remote(Vector3 at)
         {
-            var pm = Object.Instantiate(Resources.Load<GameObject>("Pusher"), at, Quaternion.identity).GetComponent<PusherManager>();
-            pm.photonView.ownerId = PhotonNetwork.HostAddPlayer("P" + at.z).ID;
+            var pm = PhotonNetwork.HostInstantiate(PhotonNetwork.HostAddPlayer("P" + at.z), "Pusher", at, Quaternion.identity).GetComponent<PusherManager>();
             pm.photonView.RPC("RPCAssembleMonkey", PhotonTargets.All, new int[8]);
             return pm;
         }
