@@ -217,7 +217,7 @@ public static class PhotonNetwork
     {
         if (room != null && !p.IsLocal && room.players.Remove(p))
         {
-            foreach (PhotonView v in views.Values.Where(v => v && v.ownerId == p.ID).ToList())
+            foreach (PhotonView v in views.Values.Where(x => x && x.ownerId == p.ID).ToList())
             {
                 UnityEngine.Object.Destroy(v.gameObject);
             }
@@ -297,7 +297,7 @@ public static class PhotonNetwork
             return;
         }
         nextSerialize = Time.time + 1f / sendRateOnSerialize;
-        foreach (PhotonView v in views.Values.Where(v => v && v.gameObject.activeInHierarchy).ToList())
+        foreach (PhotonView v in views.Values.Where(x => x && x.gameObject.activeInHierarchy).ToList())
         {
             v.Serialize();
         }
