@@ -224,8 +224,8 @@ namespace Prototype.Tests
             Assert.True(bots[0].alive && bots[0].playerLife == 100 && OnArenaRing(bots[0].transform.position));
         }
 
-        // A bot that died following a pickup with no pad in sight is reused at full life: its first frame's error is
-        // logged, as the engine does, and it and the others play on.
+        // A bot that died following a pickup with no pad in sight is reused at full life: it goes idle with no error
+        // logged, and it and the others play on.
         [Fact]
         public void OfflineBots_KeepPlayingPastAReusedBotThatWasFollowingAPickup()
         {
@@ -239,12 +239,11 @@ namespace Prototype.Tests
             Assert.True(Engine.RunUntil(() => (int)state.GetValue(brain) == 7, 5f));
             bot.TakeHit(W.Brain, null, 999);
             Assert.True(Engine.RunUntil(() => bot.alive, 7f));
+            Engine.Run(0.2f);
             Assert.DoesNotContain(Debug.Lines, l => l.StartsWith("System.NullReferenceException"));
-            Engine.Step();
-            Assert.Contains(Debug.Lines, l => l.StartsWith("System.NullReferenceException"));
-            Vector3 at = bot.transform.position;
+            Vector3[] at = Bots.Select(b => b.transform.position).ToArray();
             Engine.Run(0.5f);
-            Assert.NotEqual(at, bot.transform.position);
+            Assert.All(Bots.Zip(at), p => Assert.NotEqual(p.Second, p.First.transform.position));
         }
 
         [Fact]

@@ -311,7 +311,10 @@ namespace Prototype
 				case BEHAVIOUR_FOLLOW_PICKUP:
 
 					if (playerManager.m_playerLife >= (80))
+					{
 						botBehaviourState = BEHAVIOUR_IDLE;
+						break;
+					}
 					else if (botTarget == null || botTarget.GetComponent<UtilityManager>().inactive)
 					{
 						botBehaviourState--;
