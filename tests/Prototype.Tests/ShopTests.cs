@@ -152,6 +152,23 @@ namespace Prototype.Tests
             Assert.Empty(List(C.Jewels));
         }
 
+        [Fact]
+        public void ItemsPricedInOneCurrencyAreCachedListedAndTried()
+        {
+            Open();
+            foreach (var (id, cls, cur) in new[] { ("head_2", "Hats", "CO"), ("face_1", "Masks", "GE") })
+            {
+                PlayFabHost.AddCatalogItem(new CatalogItem { ItemId = id, ItemClass = cls, CustomData = "{\"englishName\":\"" + id + "\"}", VirtualCurrencyPrices = new Dictionary<string, uint> { { cur, 3 } } });
+            }
+            SceneManager.LoadScene("Shop");
+            Engine.Run(0.1f);
+            ItemPanel[] hats = List(C.Hats);
+            Assert.Equal(new[] { "head_2", "head_1" }, hats.Select(p => p.nameText.text));
+            Assert.Equal(("3", false, "2"), (hats[0].priceCoins.text, hats[0].buttonGemBuy.gameObject.activeSelf, hats[1].priceGems.text));
+            Click(C.Masks, "face_1");
+            Assert.Equal(("Face1", "0", "3", "3"), (Worn(Monkey.faceSlot), Shop.bundlePurchaseCoins.text, Shop.bundlePurchaseGems.text, Shop.tryingMenu[1].transform.GetChild(1).GetComponent<Text>().text));
+        }
+
         // Job 2: try and buy.
 
         [Fact]

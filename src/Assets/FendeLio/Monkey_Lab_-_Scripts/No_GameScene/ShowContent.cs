@@ -159,7 +159,7 @@ namespace Prototype
 			{
 				foreach (CatalogItem item in result.Catalog)
 				{
-					Debug.Log("CATÁLOGO " + item.ItemId + ", Coin=" + item.VirtualCurrencyPrices["CO"]);
+					Debug.Log("CATÁLOGO " + item.ItemId + ", Coin=" + item.VirtualCurrencyPrices.GetValueOrDefault("CO"));
 					InventoryManager.SlotId checkId = InventoryManager.StrToSlotId(item.ItemId.Substring(0, item.ItemId.IndexOf("_")));
 					catalog[checkId].Add(item.ItemId, item);
 				}
@@ -170,7 +170,7 @@ namespace Prototype
 				{
 					foreach (StoreItem si in res.Store)
 					{
-						Debug.Log("LOJA " + si.ItemId + ", Coin=" + si.VirtualCurrencyPrices["CO"]);
+						Debug.Log("LOJA " + si.ItemId + ", Coin=" + si.VirtualCurrencyPrices.GetValueOrDefault("CO"));
 						var checkId = InventoryManager.StrToSlotId(si.ItemId.Substring(0, si.ItemId.IndexOf("_")));
 						catalog[checkId][si.ItemId].VirtualCurrencyPrices = si.VirtualCurrencyPrices;
 					}
@@ -198,7 +198,7 @@ namespace Prototype
 						itemsWithCategory.Add(ci);
 					}
 				}
-				itemsWithCategory = itemsWithCategory.OrderBy(y => y.VirtualCurrencyPrices["GE"]).ToList();
+				itemsWithCategory = itemsWithCategory.OrderBy(y => y.VirtualCurrencyPrices.GetValueOrDefault("GE")).ToList();
 				AddItemToDisplay(itemsWithCategory);
 				itemContainer.transform.localPosition = new Vector3(0f, itemContainer.transform.localPosition.y, itemContainer.transform.localPosition.z);
 			}
@@ -214,7 +214,7 @@ namespace Prototype
 			{
 				CatalogVersion = "Main Catalog",
 				ItemId = itemId,
-				Price = (int)catalog[checkId][itemId].VirtualCurrencyPrices[currencyCode],
+				Price = (int)catalog[checkId][itemId].VirtualCurrencyPrices.GetValueOrDefault(currencyCode),
 				VirtualCurrency = currencyCode
 			};
 
@@ -384,8 +384,8 @@ namespace Prototype
 			{
 				if (ci != null && ci.ItemId != null && ci.ItemId != string.Empty)
 				{
-					bundlePriceCO += (int)ci.VirtualCurrencyPrices["CO"];
-					bundlePriceGE += (int)ci.VirtualCurrencyPrices["GE"];
+					bundlePriceCO += (int)ci.VirtualCurrencyPrices.GetValueOrDefault("CO");
+					bundlePriceGE += (int)ci.VirtualCurrencyPrices.GetValueOrDefault("GE");
 				}
 			}
 
@@ -460,8 +460,8 @@ namespace Prototype
 			{
 				if (ci != null && ci.ItemId != null && ci.ItemId != string.Empty)
 				{
-					bundlePriceCO += (int)ci.VirtualCurrencyPrices["CO"];
-					bundlePriceGE += (int)ci.VirtualCurrencyPrices["GE"];
+					bundlePriceCO += (int)ci.VirtualCurrencyPrices.GetValueOrDefault("CO");
+					bundlePriceGE += (int)ci.VirtualCurrencyPrices.GetValueOrDefault("GE");
 				}
 			}
 
@@ -591,8 +591,8 @@ namespace Prototype
 								{
 									if (cci != null && cci.ItemId != null && cci.ItemId != string.Empty)
 									{
-										bundlePriceCO += (int)cci.VirtualCurrencyPrices["CO"];
-										bundlePriceGE += (int)cci.VirtualCurrencyPrices["GE"];
+										bundlePriceCO += (int)cci.VirtualCurrencyPrices.GetValueOrDefault("CO");
+										bundlePriceGE += (int)cci.VirtualCurrencyPrices.GetValueOrDefault("GE");
 									}
 								}
 
@@ -653,8 +653,8 @@ namespace Prototype
 								{
 									if (cci != null && cci.ItemId != null && cci.ItemId != string.Empty)
 									{
-										bundlePriceCO += (int)cci.VirtualCurrencyPrices["CO"];
-										bundlePriceGE += (int)cci.VirtualCurrencyPrices["GE"];
+										bundlePriceCO += (int)cci.VirtualCurrencyPrices.GetValueOrDefault("CO");
+										bundlePriceGE += (int)cci.VirtualCurrencyPrices.GetValueOrDefault("GE");
 									}
 								}
 
@@ -702,8 +702,8 @@ namespace Prototype
 								{
 									if (cci != null && cci.ItemId != null && cci.ItemId != string.Empty)
 									{
-										bundlePriceCO += (int)cci.VirtualCurrencyPrices["CO"];
-										bundlePriceGE += (int)cci.VirtualCurrencyPrices["GE"];
+										bundlePriceCO += (int)cci.VirtualCurrencyPrices.GetValueOrDefault("CO");
+										bundlePriceGE += (int)cci.VirtualCurrencyPrices.GetValueOrDefault("GE");
 									}
 								}
 
@@ -790,8 +790,8 @@ namespace Prototype
 							{
 								if (cci != null && cci.ItemId != null && cci.ItemId != string.Empty)
 								{
-									bundlePriceCO += (int)cci.VirtualCurrencyPrices["CO"];
-									bundlePriceGE += (int)cci.VirtualCurrencyPrices["GE"];
+									bundlePriceCO += (int)cci.VirtualCurrencyPrices.GetValueOrDefault("CO");
+									bundlePriceGE += (int)cci.VirtualCurrencyPrices.GetValueOrDefault("GE");
 								}
 
 
@@ -818,8 +818,8 @@ namespace Prototype
 							priceMenu = tryingMenu[teste];
 
 							priceMenu.SetActive(true);
-							priceMenu.transform.GetChild(0).GetComponentInChildren<Text>().text = ci.VirtualCurrencyPrices["CO"].ToString();
-							priceMenu.transform.GetChild(1).GetComponentInChildren<Text>().text = ci.VirtualCurrencyPrices["GE"].ToString();
+							priceMenu.transform.GetChild(0).GetComponentInChildren<Text>().text = ci.VirtualCurrencyPrices.GetValueOrDefault("CO").ToString();
+							priceMenu.transform.GetChild(1).GetComponentInChildren<Text>().text = ci.VirtualCurrencyPrices.GetValueOrDefault("GE").ToString();
 
 							bundlePurchaseCoins.text = bundlePriceCO.ToString();
 							bundlePurchaseGems.text = bundlePriceGE.ToString();
