@@ -32,6 +32,7 @@ namespace Prototype
 
 		public GameObject LockScreen;
 		bool processingPurchase = false;
+		int purchasesPending = 0; //compras do pacote ainda sem resposta
 
 		public AudioSource audio;
 
@@ -209,6 +210,7 @@ namespace Prototype
 			Log("BuyItemPlayfab", "COMPRANDO " + itemId + " PAGANDO COM " + currencyCode);
 
 			var checkId = InventoryManager.StrToSlotId(itemId.Substring(0, itemId.IndexOf("_")));
+			purchasesPending++;
 
 			PurchaseItemRequest purchaseRequest = new PurchaseItemRequest()
 			{
@@ -227,8 +229,8 @@ namespace Prototype
 				BackendFacade.Instance.inventoryManager.LoadPlayFabInventory(() =>
 				{
 					ShopManager.Instance.UpdateInfo();
-					processingPurchase = false;
-					LockScreen.SetActive(false);
+					processingPurchase = --purchasesPending > 0;
+					LockScreen.SetActive(processingPurchase);
 
 					BackendFacade.Instance.inventoryManager.EquipItem (itemId);
 					itemIds[(int)InventoryManager.StrToSlotId (itemId.Split ('_') [0]) - 1] = int.Parse (itemId.Split ('_') [1]);
@@ -252,8 +254,8 @@ namespace Prototype
 			}, error =>
 			{
 				Log("BuyItemPlayFab", error.GenerateErrorReport(), true);
-				processingPurchase = false;
-				LockScreen.SetActive(false);
+				processingPurchase = --purchasesPending > 0;
+				LockScreen.SetActive(processingPurchase);
 			});
 		}
 
