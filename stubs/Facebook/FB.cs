@@ -1,5 +1,6 @@
 // Stand-in for the Facebook SDK for Unity (Facebook.Unity): signs in the user the host sets (FB.HostUser, FB.HostUserName),
-// answers the graph query "me?fields=..." with that user's id and name, and keeps the access token; answers come on a later frame.
+// answers the graph query GET "me?fields=..." with that user's id and name (as the Graph API, it refuses a POST there), and keeps
+// the access token; a login without a host user is cancelled, with an error text unless HostCancelsSilently; answers come on a later frame.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -12,6 +13,7 @@ namespace Facebook.Unity
     public interface IResult
     {
         string Error { get; }
+        bool Cancelled { get; }
         string RawResult { get; }
         IDictionary<string, object> ResultDictionary { get; }
     }
@@ -23,6 +25,7 @@ namespace Facebook.Unity
     internal class FBResult : ILoginResult, IGraphResult
     {
         public string Error { get; set; }
+        public bool Cancelled { get; set; }
         public string RawResult { get; set; }
         public IDictionary<string, object> ResultDictionary { get; } = new Dictionary<string, object>();
     }
@@ -44,6 +47,7 @@ namespace Facebook.Unity
     {
         public static AccessToken HostUser;
         public static string HostUserName;
+        public static bool HostCancelsSilently;
         static string userName;
         static readonly Dictionary<string, string> tokens = new Dictionary<string, string>();
 
@@ -53,6 +57,7 @@ namespace Facebook.Unity
             {
                 HostUser = null;
                 HostUserName = userName = null;
+                HostCancelsSilently = false;
                 AccessToken.CurrentAccessToken = null;
                 tokens.Clear();
             };
@@ -75,7 +80,8 @@ namespace Facebook.Unity
                 var result = new FBResult();
                 if (HostUser == null)
                 {
-                    result.Error = "User cancelled login";
+                    result.Cancelled = true;
+                    result.Error = HostCancelsSilently ? null : "User cancelled login";
                     result.RawResult = "{\"cancelled\":true}";
                 }
                 else
@@ -101,9 +107,9 @@ namespace Facebook.Unity
                 var result = new FBResult();
                 var user = AccessToken.CurrentAccessToken;
                 string[] parts = query.Split('?');
-                if (user == null || (parts[0].Trim('/') != "me" && parts[0].Trim('/') != user.UserId))
+                if (user == null || method != HttpMethod.GET || (parts[0].Trim('/') != "me" && parts[0].Trim('/') != user.UserId))
                 {
-                    result.Error = user == null ? "An active access token is required" : "Unsupported request: " + parts[0];
+                    result.Error = user == null ? "An active access token is required" : "Unsupported " + method + " request: " + parts[0];
                     result.RawResult = "{\"error\":\"" + result.Error + "\"}";
                 }
                 else

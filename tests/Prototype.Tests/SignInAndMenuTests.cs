@@ -421,6 +421,10 @@ namespace Prototype.Tests
             Click("FacebookLogin");
             Engine.Step();
             Assert.True(Controls && Shown("FacebookLogin"));
+            FB.HostCancelsSilently = true;
+            Click("FacebookLogin");
+            Engine.Step();
+            Assert.True(Controls && Shown("FacebookLogin"));
 
             PlayFabHost.CreateAccount("other").FacebookId = "fb1";
             FB.HostUser = new AccessToken("tok1", "fb1");
@@ -434,6 +438,11 @@ namespace Prototype.Tests
             FB.LogOut();
             Menu.EnableFBButton();
             Assert.True(Shown("FacebookLogin"));
+            Click("FacebookLogin");
+            Engine.Step();
+            FB.LogOut();
+            Engine.Step();
+            Assert.True(Controls && Shown("FacebookLogin"));
         }
 
         // Job 9: the menu's other buttons.

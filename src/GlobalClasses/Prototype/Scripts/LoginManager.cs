@@ -36,13 +36,17 @@ namespace Prototype {
       FB.LogInWithReadPermissions(
         null,
         delegate(ILoginResult result) {
-          if(result == null || string.IsNullOrEmpty(result.Error)) {
+          if(result == null || (string.IsNullOrEmpty(result.Error) && !result.Cancelled)) {
             facebookAccessToken = AccessToken.CurrentAccessToken.TokenString;
             if(!loadUserDetails) {
               pSuccessCallback();
             }
             else {
-              FB.API("me?fields=name", HttpMethod.POST, delegate(IGraphResult result2) {
+              FB.API("me?fields=name", HttpMethod.GET, delegate(IGraphResult result2) {
+                if(!string.IsNullOrEmpty(result2.Error) || result2.Cancelled) {
+                  pFailureCallback(result2.Error + ": " + result2.RawResult);
+                  return;
+                }
                 facebookId = result2.ResultDictionary["id"].ToString();
                 facebookName = result2.ResultDictionary["name"].ToString();
                 pSuccessCallback();
@@ -110,7 +114,11 @@ namespace Prototype {
           },
           (LoginResult result) => {
             playFabId = result.PlayFabId;
-            FB.API("me?fields=name", HttpMethod.POST, delegate(IGraphResult result2) {
+            FB.API("me?fields=name", HttpMethod.GET, delegate(IGraphResult result2) {
+              if(!string.IsNullOrEmpty(result2.Error) || result2.Cancelled) {
+                pFailureCallback(result2.Error + ": " + result2.RawResult);
+                return;
+              }
               facebookId = result2.ResultDictionary["id"].ToString();
               facebookName = result2.ResultDictionary["name"].ToString();
               pSuccessCallback(facebookName);
