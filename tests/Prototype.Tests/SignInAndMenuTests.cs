@@ -119,6 +119,18 @@ namespace Prototype.Tests
         }
 
         [Fact]
+        public void ASignInEndingAfterTheTimeoutLeavesTheMenuOpen()
+        {
+            PlayFabHost.Reachable = false;
+            SceneManager.LoadScene("login");
+            Assert.True(Engine.RunUntil(() => Scene == "NovoMenu", 22f, 2.5f));
+            var menu = Menu;
+            PlayFabHost.Reachable = true;
+            Engine.Run(5f, 2.5f);
+            Assert.True(PlayFabHost.LoggedIn != null && menu != null);
+        }
+
+        [Fact]
         public void ASecondBackendFacadeHandsOverItsTextSignsInAgainAndGoes()
         {
             var account = Returning();

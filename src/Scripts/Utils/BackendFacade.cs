@@ -43,6 +43,7 @@ public class BackendFacade : MonoBehaviour
 	}
 
 	private Coroutine timeoutCounter;
+	private bool timedOut;											// the timeout opened the menu: the sign-in's own end must not open it again
 
 	private void Awake()
 	{
@@ -105,6 +106,7 @@ public class BackendFacade : MonoBehaviour
 		{ ShowInfo("No answer from the servers, check your internet connection"); }
 
 		AutoLoginOk();
+		timedOut = true;
     }
 
 	public static BackendFacade Instance { get { return instance; } }		// singleton instance
@@ -194,6 +196,9 @@ public class BackendFacade : MonoBehaviour
 
 		if(infoText)
 			TipGenerator.previousText = infoText.text;
+
+		if(timedOut)
+		{	timedOut = false; return; }
 
 		SceneManager.LoadScene("NovoMenu");
 	}
@@ -328,9 +333,8 @@ public class BackendFacade : MonoBehaviour
 			},
 				(string errorMsg) => { ShowInfo("Erro ao logar no Facebook.\n" + errorMsg);
 				UpdateLoginGUI();
+				LockScreen(false, string.Empty);
 				});
-
-			LockScreen(false, string.Empty);
 		}
 	}
 
