@@ -270,6 +270,20 @@ namespace Prototype.Tests
         }
 
         [Fact]
+        public void AFailedPlayFabLoadFallsBackToThePlayerPrefsOrTellsTheCaller()
+        {
+            Open();
+            PlayerPrefs.SetInt("coins", 7);
+            int loaded = 0, failed = 0;
+            Inv.LoadPlayFabInventory(null, () => failed++);
+            Engine.Step();
+            PlayFabHost.Reachable = false;
+            Inv.Load(() => loaded++);
+            Engine.Step();
+            Assert.Equal((1, 1, 7), (loaded, failed, Inv.Coins));
+        }
+
+        [Fact]
         public void EquipRulesKeepBodiesSpecialsMoustacheAndHeadsConsistent()
         {
             Engine.Build(Scenes.Login);
@@ -403,6 +417,24 @@ namespace Prototype.Tests
             Click("RankingAroundMe");
             Engine.Run(0.1f);
             Assert.Equal(3, Menu.rankingContainer.transform.childCount);
+        }
+
+        [Fact]
+        public void ARankingAnswersOnceWhenEmptyOrWhenNamesFail()
+        {
+            Open();
+            int loads = 0, errors = 0;
+            foreach (string stat in new[] { "none", "kills" })
+            {
+                Inv.GetRanking(stat, false, r => loads++, () => errors++);
+                Inv.GetRanking(stat, true, r => loads++, () => errors++);
+            }
+            PlayFabHost.CreateAccount("a").Statistics["kills"] = 1;
+            PlayFabHost.CreateAccount("b").Statistics["kills"] = 2;
+            Engine.Step();
+            PlayFabHost.Reachable = false;
+            Engine.Step();
+            Assert.Equal((2, 2), (loads, errors));
         }
 
         // Job 8: Facebook from the menu.

@@ -422,7 +422,7 @@ namespace Prototype
                 LoadPlayFabInventory(() =>
                 {
                     callbackAfterLoad?.Invoke();
-                });
+                }, () => LocalLoad(callbackAfterLoad));
                 return true;
             }
 
@@ -449,7 +449,7 @@ namespace Prototype
                     coins = result.VirtualCurrency[CurrencyId.CO.ToString()];
                     gems = result.VirtualCurrency[CurrencyId.GE.ToString()];
 
-                    LoadPlayfabPlayerData(callbackAfterLoad);
+                    LoadPlayfabPlayerData(callbackAfterLoad, callbackAfterError);
                 },
                 (PlayFabError error) =>
                 {
@@ -1012,12 +1012,14 @@ namespace Prototype
                     if (result.Leaderboard == null || result.Leaderboard.Count == 0)
                     {
                         BackendFacade.Instance.Log("InventoryManager.GetRanking", "Dados do ranking obtidos do backend. VAZIO");
+                        callbackAfterLoad(dic);
                     }
                     else
                     {
                         BackendFacade.Instance.Log("InventoryManager.GetRanking", "Dados do ranking obtidos do backend.");
                     }
                     int resultsProcessed = 0;
+                    bool failed = false;
                     foreach(var item in result.Leaderboard){
                         PlayFabClientAPI.GetUserData(new GetUserDataRequest { PlayFabId = item.PlayFabId, Keys = null }, (dataResult) =>
                         {
@@ -1045,7 +1047,11 @@ namespace Prototype
                         {
                             BackendFacade.Instance.Log("InventoryManager.GetRanking", error.GenerateErrorReport(), true);
                             BackendFacade.Instance.Log("InventoryManager.GetRanking", "ERRO ao receber o ranking de " + statisticName + ".");
-                            callbackAfterError?.Invoke();
+                            if (!failed)
+                            {
+                                failed = true;
+                                callbackAfterError?.Invoke();
+                            }
                         }
                         );
                     }
@@ -1067,12 +1073,14 @@ namespace Prototype
                     if (result.Leaderboard == null || result.Leaderboard.Count == 0)
                     {
                         BackendFacade.Instance.Log("InventoryManager.GetRanking", "Dados do ranking obtidos do backend. VAZIO");
+                        callbackAfterLoad(dic);
                     }
                     else
                     {
                         BackendFacade.Instance.Log("InventoryManager.GetRanking", "Dados do ranking obtidos do backend.");
                     }
                     int resultsProcessed = 0;
+                    bool failed = false;
                     foreach (var item in result.Leaderboard)
                     {
                         PlayFabClientAPI.GetUserData(new GetUserDataRequest { PlayFabId = item.PlayFabId, Keys = null }, (dataResult) =>
@@ -1101,7 +1109,11 @@ namespace Prototype
                         {
                             BackendFacade.Instance.Log("InventoryManager.GetRanking", error.GenerateErrorReport(), true);
                             BackendFacade.Instance.Log("InventoryManager.GetRanking", "ERRO ao receber o ranking de " + statisticName + ".");
-                            callbackAfterError?.Invoke();
+                            if (!failed)
+                            {
+                                failed = true;
+                                callbackAfterError?.Invoke();
+                            }
                         }
                         );
                     }
