@@ -190,6 +190,8 @@ namespace Prototype
 
         void OnJoinedRoom()
         {
+            StopCoroutine(timeoutCounter);
+
             if(!PhotonNetwork.isMasterClient)
             {
                 return;
