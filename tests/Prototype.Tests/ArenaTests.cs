@@ -377,6 +377,10 @@ namespace Prototype.Tests
             Engine.Run(5.1f);
             Assert.True(OnArenaRing(brain.transform.position));
             Assert.Equal(1, me.playerBrains);
+            me.transform.position = brain.transform.position;
+            Engine.Run(0.2f);
+            Assert.Equal(2, me.playerBrains);
+            Assert.Equal(new Vector3(1000f, 1000f, 0f), brain.transform.position);
         }
 
         // Job 5: pickups.

@@ -59,6 +59,7 @@ namespace Prototype
 
 					this.transform.position = new Vector3(randomPosX*(randX? 1 : -1), 1, randomPosZ*(randZ? 1 : -1));
 					disabled = false;
+					timeDisabled = 0;
 				}
 			}
 		}
