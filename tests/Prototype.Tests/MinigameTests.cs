@@ -105,6 +105,21 @@ namespace Prototype.Tests
             Assert.Equal(2, StartMenuManager.lastSceneId);
         }
 
+        // A second player joins before the bot: the first player's game starts, with no bot.
+        [Theory]
+        [InlineData(3)]
+        [InlineData(4)]
+        public void ASecondPlayerJoining_StartsTheFirstPlayersGameWithoutTheBot(int mode)
+        {
+            Enter(mode);
+            Engine.Run(1f);
+            PhotonNetwork.HostAddPlayer("Ana");
+            Engine.Run(3.2f);
+            Assert.True(mode == 3 ? !MinigameManager.Instance.obstacle : TargetShootingManager.Instance.generators.activeSelf);
+            Engine.Run(10f);
+            Assert.Equal(1, mode == 3 ? All<RacerManager>().Length : All<ShooterManager>().Length);
+        }
+
         // Types 0-3: none, crates, moving boxes, faster ones. A row: "crate model:x*100" per obstacle.
         [Fact]
         public void ObstacleGenerator_FourTypes_TheMastersSeedRebuildsTheRowElsewhere()

@@ -92,7 +92,11 @@ namespace Prototype
 
         private void OnPhotonPlayerConnected()
         {
-            StopCoroutine(startWithBot);
+            if (startWithBot != null)
+            {
+                StopCoroutine(startWithBot);
+                StartCoroutine("StartShooting");
+            }
         }
 
         void Update()

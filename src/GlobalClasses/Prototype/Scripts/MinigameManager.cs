@@ -70,7 +70,10 @@ namespace Prototype {
     void OnPhotonPlayerDisconnected() {}
 
     void OnPhotonPlayerConnected() {
-      StopCoroutine(startWithBot);
+      if(startWithBot != null) {
+        StopCoroutine(startWithBot);
+        CallStartRPC();
+      }
     }
 
     public void CallStartRPC() {
