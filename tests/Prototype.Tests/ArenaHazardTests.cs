@@ -190,6 +190,7 @@ namespace Prototype.Tests
             Assert.Equal(3f, pipe.GetComponent<BoxCollider>().size.x);
             Engine.Run(0.6f);
             Assert.True(pipe.GetComponent<BoxCollider>().size.x < 3f);
+            Assert.Equal((1f, 0.5f), (pipe.GetComponent<BoxCollider>().size.x, pipe.GetComponent<SphereCollider>().radius));
             Assert.True(pipe.disablingObjects[0].activeSelf);
             Go(me, pipe.transform.position);
             Assert.False(pipe.disablingObjects[0].activeSelf);

@@ -58,7 +58,7 @@ namespace Prototype
                     {
                         timeColliding += Time.deltaTime;
 
-                        if (timeColliding > timeToEnter)
+                        if (timeColliding > timeToEnter && !activated)
                         {
                             GetComponent<BoxCollider>().center = new Vector3(GetComponent<BoxCollider>().center.x, GetComponent<BoxCollider>().center.y, -0.1f);
                             GetComponent<SphereCollider>().center = new Vector3(GetComponent<BoxCollider>().center.x, GetComponent<BoxCollider>().center.y, -0.1f);
