@@ -131,6 +131,18 @@ namespace Prototype.Tests
             Go(bot, on);
             Go(me, on);
             Assert.Equal((1, 1, 50), (Inv.TrapsActivated, Inv.TrapsTriggered, me.playerLife));
+            // Another player's monkey on this client's trap is spiked on its own client; this player on its trap, here.
+            var ana = PhotonNetwork.HostInstantiate(PhotonNetwork.HostAddPlayer("Ana"), "Player", off, Quaternion.identity).GetComponent<PlayerManager>();
+            Engine.Run(2.5f);
+            trap.photonView.RPC("RPCTriggerTrap", PhotonTargets.All, ana.photonView.viewID);
+            Assert.Equal((1, 100), (Inv.TrapsTriggered, ana.playerLife));
+            Engine.Run(2.5f);
+            (trap.photonView.ownerId, trap.photonView.HostSent) = (ana.photonView.ownerId, new object[] { true, false });
+            me.LifeRefill();
+            Go(me, off);
+            Engine.Run(0.2f);
+            Go(me, on);
+            Assert.Equal((2, 50, false), (Inv.TrapsTriggered, me.playerLife, Controls(me)));
         }
 
         [Fact]

@@ -93,7 +93,7 @@ namespace Prototype
         {
             if (!isTriggered)
             {
-                if (!victim.isBot && photonView.isMine)
+                if (!victim.isBot && victim.photonView.isMine)
                 {
                     victim.GetComponent<LocalActionController>().enabled = false;
                     victim.TakeHit(PlayerManagerBase.WeaponType.Brain,null,50);
