@@ -439,6 +439,25 @@ namespace Prototype.Tests
             Assert.Same(Game.fireHUD, Row(5, "PWeapon").GetComponent<Image>().sprite);
         }
 
+        // Another client's pad: one countdown while its owner says the player stays on it, one sound at its end.
+        [Fact]
+        public void AnotherClientsWeaponPad_CountsDownOnceWhileThePlayerStays()
+        {
+            PlayerManager me = Play(online: true);
+            me.WeaponChange(W.Water);
+            UtilityManager pad = NewPad(UtilityManager.UtilityMode.Weapon, W.Fire);
+            var sound = pad.GetComponent<AudioSource>();
+            sound.clip = new AudioClip("Pick", 0.3f);
+            me.transform.position = Vector3.zero;
+            Engine.Step();
+            var view = pad.gameObject.AddComponent<PhotonView>();
+            (view.ownerId, view.HostSent) = (PhotonNetwork.HostAddPlayer("Ana").ID, new object[] { true, false, true });
+            Engine.Run(2f);
+            Assert.True(W.Fire == me.currentWeapon && sound.isPlaying);
+            Engine.Run(0.5f);
+            Assert.False(sound.isPlaying);
+        }
+
         [Theory]
         [InlineData("leaves")]
         [InlineData("dies")]

@@ -278,14 +278,15 @@ namespace Prototype
 
                 bool playerPresent = (bool)stream.ReceiveNext();
                 this.hasPlayer = playerPresent;
-                if (this.hasPlayer)
+                if (this.hasPlayer && this.netCoroutine == null)
                 {
                     this.netCoroutine = this.NetworkCountdown();
                     base.StartCoroutine(this.netCoroutine);
                 }
-                else if (this.netCoroutine != null)
+                else if (!this.hasPlayer && this.netCoroutine != null)
                 {
                     base.StopCoroutine(this.netCoroutine);
+                    this.netCoroutine = null;
                 }
             }
         }
