@@ -91,6 +91,19 @@ namespace Prototype.Tests
             Assert.Equal((50, 1), (PlayFabHost.LoggedIn.Currencies["CO"], PlayFabHost.LoggedIn.Statistics["raceWins"]));
         }
 
+        // Another player's finish reaches the server just before the own one: it wins on this client too.
+        [Fact]
+        public void Race_TwoCrossingAtOnce_TheFinishTheServerPassesFirstWins()
+        {
+            Enter(3);
+            var ana = PhotonNetwork.HostInstantiate(PhotonNetwork.HostAddPlayer("Ana"), "Racer", new Vector3(-4.5f, 0f, -97.5f), Quaternion.identity);
+            Engine.Run(4f);
+            Engine.Later(() => ana.GetPhotonView().RPC("RPCFinishRace", PhotonTargets.AllBufferedViaServer));
+            Own<RacerManager>().transform.position = new Vector3(4.5f, 0f, -60f);
+            Engine.Run(0.5f);
+            Assert.Equal(("YOU LOSE...\n0\n\n+5", 0), (Result, Inv.RaceWins));
+        }
+
         [Theory]
         [InlineData(3)]
         [InlineData(4)]

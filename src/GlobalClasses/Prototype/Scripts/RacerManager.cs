@@ -31,7 +31,7 @@ namespace Prototype
                 }
                 else if (photonView.isMine)
                 {
-                    photonView.RPC("RPCFinishRace", PhotonTargets.All);
+                    photonView.RPC("RPCFinishRace", PhotonTargets.AllBufferedViaServer);
                 }
             }
         }
