@@ -67,7 +67,7 @@ namespace Prototype
                     transform.position += moveDir * ((playerManager.currentLatency + PhotonNetwork.GetPing()) / 1000f) * 4; //ping in seconds
                 }
 
-                if (playerManager.isMoving)
+                if (playerManager.isMoving && Vector3.Distance(transform.position, playerManager.currentPosition) <= 8)
                 {
                     //closing in on remote player position
                     transform.position += moveDir * Time.deltaTime * smoothSpeed;

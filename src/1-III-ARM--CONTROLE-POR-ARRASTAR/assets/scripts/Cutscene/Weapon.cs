@@ -83,6 +83,8 @@ namespace Prototype
         public void Holster()
         {
             SetArrowActive(false);
+            if (holsterCR != null)
+                StopCoroutine(holsterCR);
             holsterCR = StartCoroutine(HolsterCooldown());
         }
 
