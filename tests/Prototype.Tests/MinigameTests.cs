@@ -91,6 +91,19 @@ namespace Prototype.Tests
             Assert.Equal((50, 1), (PlayFabHost.LoggedIn.Currencies["CO"], PlayFabHost.LoggedIn.Statistics["raceWins"]));
         }
 
+        // Another player's finish reaches the server just before the own one: it wins on this client too.
+        [Fact]
+        public void Race_TwoCrossingAtOnce_TheFinishTheServerPassesFirstWins()
+        {
+            Enter(3);
+            var ana = PhotonNetwork.HostInstantiate(PhotonNetwork.HostAddPlayer("Ana"), "Racer", new Vector3(-4.5f, 0f, -97.5f), Quaternion.identity);
+            Engine.Run(4f);
+            Engine.Later(() => ana.GetPhotonView().RPC("RPCFinishRace", PhotonTargets.AllBufferedViaServer));
+            Own<RacerManager>().transform.position = new Vector3(4.5f, 0f, -60f);
+            Engine.Run(0.5f);
+            Assert.Equal(("YOU LOSE...\n0\n\n+5", 0), (Result, Inv.RaceWins));
+        }
+
         [Theory]
         [InlineData(3)]
         [InlineData(4)]
@@ -103,6 +116,21 @@ namespace Prototype.Tests
             Assert.Equal("NovoMenu", SceneManager.GetActiveScene().name);
             Assert.False(room.IsOpen || PhotonNetwork.connected);
             Assert.Equal(2, StartMenuManager.lastSceneId);
+        }
+
+        // A second player joins before the bot: the first player's game starts, with no bot.
+        [Theory]
+        [InlineData(3)]
+        [InlineData(4)]
+        public void ASecondPlayerJoining_StartsTheFirstPlayersGameWithoutTheBot(int mode)
+        {
+            Enter(mode);
+            Engine.Run(1f);
+            PhotonNetwork.HostAddPlayer("Ana");
+            Engine.Run(3.2f);
+            Assert.True(mode == 3 ? !MinigameManager.Instance.obstacle : TargetShootingManager.Instance.generators.activeSelf);
+            Engine.Run(10f);
+            Assert.Equal(1, mode == 3 ? All<RacerManager>().Length : All<ShooterManager>().Length);
         }
 
         // Types 0-3: none, crates, moving boxes, faster ones. A row: "crate model:x*100" per obstacle.
