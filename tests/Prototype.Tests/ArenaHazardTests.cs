@@ -268,6 +268,34 @@ namespace Prototype.Tests
             Assert.True(pad.inactive);
         }
 
+        // Rocks on its obstacle layer all round: it sees one ahead looking for a monkey (0), a pad (5), following one (7).
+        [Fact]
+        public void ABot_SeesTheObstacleAhead()
+        {
+            var at = new Vector3(-5f, 0f, -5f);
+            UtilityManager pad = null;
+            Go(Play(extra: () => pad = HealthPad(at + new Vector3(0f, 0f, 6f))), new Vector3(30f, 0f, 30f));
+            PlayerManager bot = Monkey(at, W.Fire);
+            bot.TakeHit(W.Brain, null, 70);
+            var brain = bot.GetComponent<BotActionController>();
+            brain.obstacleLayer = 1 << 10;
+            for (int i = 0; i < 8; i++)
+            {
+                var rock = new GameObject("Rock") { layer = 10 }.AddComponent<SphereCollider>();
+                (rock.radius, rock.transform.position) = (1f, at + Quaternion.Euler(0f, 45f * i, 0f) * new Vector3(0f, 0f, 1.8f));
+            }
+            void Set(string f, object v) => typeof(BotActionController).GetField(f, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(brain, v);
+            foreach (int state in new[] { 0, 5, 7 })
+            {
+                Set("botBehaviourState", state);
+                Set("botTarget", pad.transform);
+                brain.enabled = true;
+                Debug.Lines.Clear();
+                Engine.Run(0.1f);
+                Assert.Contains(Debug.Lines, l => l.StartsWith("hit something, turning around"));
+            }
+        }
+
         // Job 8: the tutorial.
 
         static void Tutorial()

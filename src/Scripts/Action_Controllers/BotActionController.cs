@@ -71,8 +71,8 @@ namespace Prototype
 					playerManager.CharacterController.Move(playerManager.rotationPivot.forward * playerManager.moveSpeed * Time.deltaTime);
 					transform.position = new Vector3(transform.position.x, 0.15f, transform.position.z);
 					playerManager.rotationPivot.rotation = Quaternion.Lerp(playerManager.rotationPivot.rotation, botRotation, (Time.time + botMoveInterval - botTimer));
-					if (Physics.Raycast(transform.position, botRotation.eulerAngles.normalized, out hit, obstacleLayer,
-						2))
+					if (Physics.Raycast(transform.position, botRotation * Vector3.forward, out hit, 2,
+						obstacleLayer))
 					{
 						Debug.Log("hit something, turning around" + botRotation);
 						botBehaviourState--;
@@ -221,8 +221,8 @@ namespace Prototype
 					playerManager.CharacterController.Move(playerManager.rotationPivot.forward * playerManager.moveSpeed * Time.deltaTime);
 					transform.position = new Vector3(transform.position.x, 0.15f, transform.position.z);
 					playerManager.rotationPivot.rotation = Quaternion.Lerp(playerManager.rotationPivot.rotation, botRotation, (Time.time + botMoveInterval - botTimer));
-					if (Physics.Raycast(transform.position, botRotation.eulerAngles.normalized, out hit, obstacleLayer,
-						2))
+					if (Physics.Raycast(transform.position, botRotation * Vector3.forward, out hit, 2,
+						obstacleLayer))
 					{
 						Debug.Log("hit something, turning around");
 						botBehaviourState--;
@@ -331,8 +331,8 @@ namespace Prototype
 					if (far)
 						playerManager.CharacterController.Move(playerManager.rotationPivot.forward * playerManager.moveSpeed * Time.deltaTime);
 
-					if (Physics.Raycast(transform.position, botRotation.eulerAngles.normalized, out hit, obstacleLayer,
-						1))
+					if (Physics.Raycast(transform.position, botRotation * Vector3.forward, out hit, 1,
+						obstacleLayer))
 					{
 						Debug.Log("hit something, turning around");
 						botRotation = Quaternion.Euler(0, botRotation.y + 90, 0);
