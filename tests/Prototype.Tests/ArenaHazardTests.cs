@@ -268,6 +268,20 @@ namespace Prototype.Tests
             Assert.True(pad.inactive);
         }
 
+        // Its life falls low as its target dies: it goes for the pad, not back to the fight.
+        [Fact]
+        public void ABotLowOnLifeWhileItsTargetDies_GoesForAHealthPad()
+        {
+            UtilityManager pad = null;
+            PlayerManager me = Play(extra: () => pad = HealthPad(new Vector3(9f, 0f, 12f)));
+            Go(me, new Vector3(5f, 0f, 5f));
+            PlayerManager bot = Monkey(new Vector3(9f, 0f, 5f), W.Fire, acting: true);
+            Assert.True(Engine.RunUntil(() => me.playerLife < 100, 10f));
+            me.TakeHit(W.Brain, null, 999);
+            bot.TakeHit(W.Brain, null, 70);
+            Assert.True(Engine.RunUntil(() => bot.playerLife == 100, 15f));
+        }
+
         // Rocks on its obstacle layer all round: it sees one ahead looking for a monkey (0), a pad (5), following one (7).
         [Fact]
         public void ABot_SeesTheObstacleAhead()

@@ -148,6 +148,7 @@ namespace Prototype
 					if (playerManager.playerLife <= playerManager.MaxPlayerLife / 2.5f)
 					{
 						botBehaviourState = BEHAVIOUR_START_LOOK_FOR_PICKUP;
+						break;
 					}
 
 					if (botTarget.GetComponent<PlayerManager>() == null)
