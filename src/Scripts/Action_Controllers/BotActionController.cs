@@ -336,7 +336,7 @@ namespace Prototype
 						obstacleLayer))
 					{
 						Debug.Log("hit something, turning around");
-						botRotation = Quaternion.Euler(0, botRotation.y + 90, 0);
+						botRotation = Quaternion.Euler(0, botRotation.eulerAngles.y + 90, 0);
 						break;
 					}
 
