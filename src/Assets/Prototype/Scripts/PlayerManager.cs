@@ -514,7 +514,8 @@ namespace Prototype
 
         public void AssembleMine(PhotonPlayer target)
         {
-            photonView.RPC("RPCAssembleMine", target);
+            if (photonView.isMine)
+                photonView.RPC("RPCAssembleMonkey", target, itemIds);
         }
 
         [PunRPC]
