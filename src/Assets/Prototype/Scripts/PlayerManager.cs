@@ -409,6 +409,7 @@ namespace Prototype
         // Lógica dos placards :)
         private void ShowDeathScreen()
         {
+            finished = true;
             leaveButton.SetActive(false);
             GameObject.Find("DualStickRig").SetActive(false);
             if (!eliminated && photonView.isMine)
@@ -669,7 +670,7 @@ namespace Prototype
 
                     rotationPivot.rotation = Quaternion.Euler(transform.rotation.x, currentRotation, transform.rotation.z);
                 }
-                WeaponType tempWeapon = (WeaponType)(int)stream.ReceiveNext();
+                currentWeapon = (WeaponType)(int)stream.ReceiveNext();
             }
         }
         #endregion
