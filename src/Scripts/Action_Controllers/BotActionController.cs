@@ -71,8 +71,8 @@ namespace Prototype
 					playerManager.CharacterController.Move(playerManager.rotationPivot.forward * playerManager.moveSpeed * Time.deltaTime);
 					transform.position = new Vector3(transform.position.x, 0.15f, transform.position.z);
 					playerManager.rotationPivot.rotation = Quaternion.Lerp(playerManager.rotationPivot.rotation, botRotation, (Time.time + botMoveInterval - botTimer));
-					if (Physics.Raycast(transform.position, botRotation.eulerAngles.normalized, out hit, obstacleLayer,
-						2))
+					if (Physics.Raycast(transform.position, botRotation * Vector3.forward, out hit, 2,
+						obstacleLayer))
 					{
 						Debug.Log("hit something, turning around" + botRotation);
 						botBehaviourState--;
@@ -148,6 +148,7 @@ namespace Prototype
 					if (playerManager.playerLife <= playerManager.MaxPlayerLife / 2.5f)
 					{
 						botBehaviourState = BEHAVIOUR_START_LOOK_FOR_PICKUP;
+						break;
 					}
 
 					if (botTarget.GetComponent<PlayerManager>() == null)
@@ -221,8 +222,8 @@ namespace Prototype
 					playerManager.CharacterController.Move(playerManager.rotationPivot.forward * playerManager.moveSpeed * Time.deltaTime);
 					transform.position = new Vector3(transform.position.x, 0.15f, transform.position.z);
 					playerManager.rotationPivot.rotation = Quaternion.Lerp(playerManager.rotationPivot.rotation, botRotation, (Time.time + botMoveInterval - botTimer));
-					if (Physics.Raycast(transform.position, botRotation.eulerAngles.normalized, out hit, obstacleLayer,
-						2))
+					if (Physics.Raycast(transform.position, botRotation * Vector3.forward, out hit, 2,
+						obstacleLayer))
 					{
 						Debug.Log("hit something, turning around");
 						botBehaviourState--;
@@ -331,11 +332,11 @@ namespace Prototype
 					if (far)
 						playerManager.CharacterController.Move(playerManager.rotationPivot.forward * playerManager.moveSpeed * Time.deltaTime);
 
-					if (Physics.Raycast(transform.position, botRotation.eulerAngles.normalized, out hit, obstacleLayer,
-						1))
+					if (Physics.Raycast(transform.position, botRotation * Vector3.forward, out hit, 1,
+						obstacleLayer))
 					{
 						Debug.Log("hit something, turning around");
-						botRotation = Quaternion.Euler(0, botRotation.y + 90, 0);
+						botRotation = Quaternion.Euler(0, botRotation.eulerAngles.y + 90, 0);
 						break;
 					}
 
