@@ -60,7 +60,7 @@ namespace Prototype
         {
             if (MEM == null)
             {
-                GameObject equipment = Instantiate(Resources.Load("SpecialEquipment/" + itemIds[6]) as GameObject, transform.position, transform.rotation) as GameObject;
+                GameObject equipment = Instantiate(Resources.Load("SpecialEquipment/" + itemIds[6]) as GameObject, transform.position, transform.rotation);
                 equipment.transform.parent = RotationPivot;
 
                 animator = equipment.GetComponent<Animator>();

@@ -12,7 +12,7 @@ public class PointTutorialObjective : MonoBehaviour
 	{
 		targetPos = cam.WorldToScreenPoint(target.transform.position);
 
-		screenMiddle = new Vector3 ((float)(Screen.width/2), (float)(Screen.height/2), 0f);
+		screenMiddle = new Vector3 (Screen.width/2, Screen.height/2, 0f);
 		float AngleRad = Mathf.Atan2 (targetPos.x - screenMiddle.x, (Screen.height - targetPos.y) - screenMiddle.y);
 		float angle = (180 / Mathf.PI) * AngleRad + 90;
 

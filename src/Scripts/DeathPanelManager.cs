@@ -113,39 +113,39 @@ namespace Prototype
       {
         case 1:
           expText.text = prevExp + "/100";
-          expSlider.value = (float)prevExp / (float)100;
+          expSlider.value = (float)prevExp / 100;
           break;
         case 2:
           expText.text = prevExp + "/500";
-          expSlider.value = (float)prevExp / (float)500;
+          expSlider.value = (float)prevExp / 500;
           break;
         case 3:
           expText.text = prevExp + "/1500";
-          expSlider.value = (float)prevExp / (float)1500;
+          expSlider.value = (float)prevExp / 1500;
           break;
         case 4:
           expText.text = prevExp + "/3000";
-          expSlider.value = (float)prevExp / (float)3000;
+          expSlider.value = (float)prevExp / 3000;
           break;
         case 5:
           expText.text = prevExp + "/5000";
-          expSlider.value = (float)prevExp / (float)5000;
+          expSlider.value = (float)prevExp / 5000;
           break;
         case 6:
           expText.text = prevExp + "/10000";
-          expSlider.value = (float)prevExp / (float)10000;
+          expSlider.value = (float)prevExp / 10000;
           break;
         case 7:
           expText.text = prevExp + "/25000";
-          expSlider.value = (float)prevExp / (float)25000;
+          expSlider.value = (float)prevExp / 25000;
           break;
         case 8:
           expText.text = prevExp + "/50000";
-          expSlider.value = (float)prevExp / (float)50000;
+          expSlider.value = (float)prevExp / 50000;
           break;
         case 9:
           expText.text = prevExp + "/100000";
-          expSlider.value = (float)prevExp / (float)100000;
+          expSlider.value = (float)prevExp / 100000;
           break;
         default:
           expText.text = prevExp + "";
@@ -193,39 +193,39 @@ namespace Prototype
       {
         case 1:
           expText.text = prevExp + "/100";
-          expSlider.value = (float)prevExp / (float)100;
+          expSlider.value = (float)prevExp / 100;
           break;
         case 2:
           expText.text = prevExp + "/500";
-          expSlider.value = (float)prevExp / (float)500;
+          expSlider.value = (float)prevExp / 500;
           break;
         case 3:
           expText.text = prevExp + "/1500";
-          expSlider.value = (float)prevExp / (float)1500;
+          expSlider.value = (float)prevExp / 1500;
           break;
         case 4:
           expText.text = prevExp + "/3000";
-          expSlider.value = (float)prevExp / (float)3000;
+          expSlider.value = (float)prevExp / 3000;
           break;
         case 5:
           expText.text = prevExp + "/5000";
-          expSlider.value = (float)prevExp / (float)5000;
+          expSlider.value = (float)prevExp / 5000;
           break;
         case 6:
           expText.text = prevExp + "/10000";
-          expSlider.value = (float)prevExp / (float)10000;
+          expSlider.value = (float)prevExp / 10000;
           break;
         case 7:
           expText.text = prevExp + "/25000";
-          expSlider.value = (float)prevExp / (float)25000;
+          expSlider.value = (float)prevExp / 25000;
           break;
         case 8:
           expText.text = prevExp + "/50000";
-          expSlider.value = (float)prevExp / (float)50000;
+          expSlider.value = (float)prevExp / 50000;
           break;
         case 9:
           expText.text = prevExp + "/100000";
-          expSlider.value = (float)prevExp / (float)100000;
+          expSlider.value = (float)prevExp / 100000;
           break;
         default:
           expText.text = prevExp + "";
@@ -354,39 +354,39 @@ namespace Prototype
       {
         case 1:
           expText.text = experience + "/100";
-          expSlider.value = (float)experience / (float)100;
+          expSlider.value = (float)experience / 100;
           break;
         case 2:
           expText.text = experience + "/500";
-          expSlider.value = (float)experience / (float)500;
+          expSlider.value = (float)experience / 500;
           break;
         case 3:
           expText.text = experience + "/1500";
-          expSlider.value = (float)experience / (float)1500;
+          expSlider.value = (float)experience / 1500;
           break;
         case 4:
           expText.text = experience + "/3000";
-          expSlider.value = (float)experience / (float)3000;
+          expSlider.value = (float)experience / 3000;
           break;
         case 5:
           expText.text = experience + "/5000";
-          expSlider.value = (float)experience / (float)5000;
+          expSlider.value = (float)experience / 5000;
           break;
         case 6:
           expText.text = experience + "/10000";
-          expSlider.value = (float)experience / (float)10000;
+          expSlider.value = (float)experience / 10000;
           break;
         case 7:
           expText.text = experience + "/25000";
-          expSlider.value = (float)experience / (float)25000;
+          expSlider.value = (float)experience / 25000;
           break;
         case 8:
           expText.text = experience + "/50000";
-          expSlider.value = (float)experience / (float)50000;
+          expSlider.value = (float)experience / 50000;
           break;
         case 9:
           expText.text = experience + "/100000";
-          expSlider.value = (float)experience / (float)100000;
+          expSlider.value = (float)experience / 100000;
           break;
         default:
           expText.text = experience + "";
@@ -406,7 +406,7 @@ namespace Prototype
         {
           case 1:
             expText.text = experience + "/100";
-            expSlider.value = (float)experience / (float)100;
+            expSlider.value = (float)experience / 100;
             if (experience >= 100)
             {
               expText.text = 100 + "/100";
@@ -439,7 +439,7 @@ namespace Prototype
             break;
           case 2:
             expText.text = experience + "/500";
-            expSlider.value = (float)experience / (float)500;
+            expSlider.value = (float)experience / 500;
             if (experience >= 500)
             {
               expText.text = 500 + "/500";
@@ -472,7 +472,7 @@ namespace Prototype
             break;
           case 3:
             expText.text = experience + "/1500";
-            expSlider.value = (float)experience / (float)1500;
+            expSlider.value = (float)experience / 1500;
             if (experience >= 1500)
             {
               expText.text = 1500 + "/1500";
@@ -505,7 +505,7 @@ namespace Prototype
             break;
           case 4:
             expText.text = experience + "/3000";
-            expSlider.value = (float)experience / (float)3000;
+            expSlider.value = (float)experience / 3000;
             if (experience >= 3000)
             {
               expText.text = 3000 + "/3000";
@@ -538,7 +538,7 @@ namespace Prototype
             break;
           case 5:
             expText.text = experience + "/5000";
-            expSlider.value = (float)experience / (float)5000;
+            expSlider.value = (float)experience / 5000;
             if (experience >= 5000)
             {
               expText.text = 5000 + "/5000";
@@ -571,7 +571,7 @@ namespace Prototype
             break;
           case 6:
             expText.text = experience + "/10000";
-            expSlider.value = (float)experience / (float)10000;
+            expSlider.value = (float)experience / 10000;
             if (experience >= 10000)
             {
               expText.text = 10000 + "/10000";
@@ -604,7 +604,7 @@ namespace Prototype
             break;
           case 7:
             expText.text = experience + "/25000";
-            expSlider.value = (float)experience / (float)25000;
+            expSlider.value = (float)experience / 25000;
             if (experience >= 25000)
             {
               expText.text = 25000 + "/25000";
@@ -637,7 +637,7 @@ namespace Prototype
             break;
           case 8:
             expText.text = experience + "/50000";
-            expSlider.value = (float)experience / (float)50000;
+            expSlider.value = (float)experience / 50000;
             if (experience >= 50000)
             {
               expText.text = 50000 + "/50000";
@@ -670,7 +670,7 @@ namespace Prototype
             break;
           case 9:
             expText.text = experience + "/100000";
-            expSlider.value = (float)experience / (float)100000;
+            expSlider.value = (float)experience / 100000;
             if (experience >= 100000)
             {
               expText.text = 100000 + "";

@@ -110,7 +110,7 @@ namespace Prototype
 				tutorialObjects.SetActive(true);
 				tutorialPanel.SetActive(true);
 
-				var player = (GameObject)Instantiate(playerPrefab, v_center, Quaternion.identity);
+				var player = Instantiate(playerPrefab, v_center, Quaternion.identity);
 
 				myPlayer = player.GetComponent<PlayerManager>();
 				myPlayer.playerCamera = playerCamera;
@@ -293,7 +293,7 @@ namespace Prototype
 
 					var v_center = new Vector3 (randomPosX * (randX ? 1 : -1), 0, randomPosZ * (randZ ? 1 : -1));
 
-					var player = (GameObject)Instantiate (playerPrefab, v_center, Quaternion.identity);
+					var player = Instantiate (playerPrefab, v_center, Quaternion.identity);
 
 					myPlayer = player.GetComponent<PlayerManager> ();
 					myPlayer.WeaponChange ((PlayerManagerBase.WeaponType)weapon);

@@ -46,7 +46,7 @@ namespace Prototype
 		public void ShootMe()
 		{
 			if (playerManager) {
-				GameObject newProjectile = (GameObject)Instantiate (
+				GameObject newProjectile = Instantiate (
 					projectile, 
 					playerManager.transform.position + playerManager.rotationPivot.forward * 5f, 
 					Quaternion.Euler(0f, playerManager.rotationPivot.eulerAngles.y - 180f, 0f));

@@ -21,7 +21,7 @@ namespace Prototype
             botList = new List<PlayerManager>(initialCount);
             for (int i = 0; i < initialCount; ++i)
             {
-                PlayerManager inst = (PlayerManager)GameObject.Instantiate(botPrefab, transform);
+                PlayerManager inst = GameObject.Instantiate(botPrefab, transform);
                 inst.isBot = true;
                 inst.gameObject.SetActive(false);
                 botList.Add(inst);
@@ -31,12 +31,11 @@ namespace Prototype
 
         public PlayerManager PoolInstantiate()
         {
-            PlayerManager inst = null;
-            inst = FindFreeInstance(botList);
+            PlayerManager inst = FindFreeInstance(botList);
 
             if (inst == null)
             {
-                inst = (PlayerManager)GameObject.Instantiate(botPrefab, transform);
+                inst = GameObject.Instantiate(botPrefab, transform);
                 inst.isBot = true;
                 botList.Add(inst);
             }

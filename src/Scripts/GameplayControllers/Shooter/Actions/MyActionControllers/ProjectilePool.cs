@@ -35,8 +35,7 @@ namespace Prototype
 
         public Projectile PoolInstantiate(PlayerManagerBase owner, PlayerManagerBase.WeaponType type, Vector3 position, Quaternion rotation, int group)
         {
-            Projectile inst = null;
-            inst = FindFreeInstance(projectileLists[(int)type]);
+            Projectile inst = FindFreeInstance(projectileLists[(int)type]);
 
             if (inst == null)
             {
@@ -70,7 +69,7 @@ namespace Prototype
                     prefab = punchProjectile; break;
             }
 
-            Projectile inst = (Projectile)GameObject.Instantiate(prefab, transform);
+            Projectile inst = GameObject.Instantiate(prefab, transform);
             inst.gameObject.SetActive(false);
             return inst;
         }
