@@ -270,14 +270,11 @@ namespace Prototype
             }
             else
             {
-                bool modelActive = (bool)stream.ReceiveNext();
-                this.modelUtility.SetActive(modelActive);
+                this.modelUtility.SetActive((bool)stream.ReceiveNext());
 
-                bool isInactive = (bool)stream.ReceiveNext();
-                this.m_Inactive = isInactive;
+                this.m_Inactive = (bool)stream.ReceiveNext();
 
-                bool playerPresent = (bool)stream.ReceiveNext();
-                this.hasPlayer = playerPresent;
+                this.hasPlayer = (bool)stream.ReceiveNext();
                 if (this.hasPlayer && this.netCoroutine == null)
                 {
                     this.netCoroutine = this.NetworkCountdown();

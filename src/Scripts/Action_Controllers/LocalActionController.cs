@@ -14,8 +14,6 @@ namespace Prototype
 		private bool alreadyShot = true;
 
 		protected override void OnUpdateIfAlive () {
-			Vector3 mousePos = Input.mousePosition;
-
 			Vector3 aim = new Vector3(CrossPlatformInputManager.GetAxis("HorizontalRight"), 0f, CrossPlatformInputManager.GetAxis("VerticalRight"));
 			playerManager.isAiming = aim != Vector3.zero && playerManager.canShoot;
 

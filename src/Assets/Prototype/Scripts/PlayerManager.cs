@@ -304,7 +304,7 @@ namespace Prototype
 
             if (photonView.owner == null)
             {
-                GameObject equipment = Instantiate(Resources.Load("SpecialEquipment/" + int.Parse(BackendFacade.Instance.inventoryManager.equippedItems[InventoryManager.SlotId.special].Split(new[] { '_' })[1])) as GameObject, transform.position, transform.rotation) as GameObject;
+                GameObject equipment = Instantiate(Resources.Load("SpecialEquipment/" + int.Parse(BackendFacade.Instance.inventoryManager.equippedItems[InventoryManager.SlotId.special].Split(new[] { '_' })[1])) as GameObject, transform.position, transform.rotation);
                 equipment.transform.parent = RotationPivot;
                 equipment.transform.localScale = new Vector3(1f, 1f, 1f);
                 MEM = equipment.GetComponent<MonkeyEquipmentManager>();
@@ -524,7 +524,7 @@ namespace Prototype
         {
             if (MEM == null)
             {
-                GameObject equipment = Instantiate(Resources.Load("SpecialEquipment/" + itemIds[6]) as GameObject, transform.position, transform.rotation) as GameObject;
+                GameObject equipment = Instantiate(Resources.Load("SpecialEquipment/" + itemIds[6]) as GameObject, transform.position, transform.rotation);
                 equipment.transform.parent = RotationPivot;
 
                 animator = equipment.GetComponent<Animator>();
@@ -617,11 +617,8 @@ namespace Prototype
                     logSerializeViewWrite = true;
                 }
                 //We own this player: send the others our data
-                Vector3 position = transform.position;
-
-                stream.SendNext(position);
+                stream.SendNext(transform.position);
                 gameObject.layer = 2;
-                LayerMask mask = 1 << 8;
                 if (animator.enabled)
                 {
                     stream.SendNext(animator.GetBool("isRunning"));
@@ -643,9 +640,7 @@ namespace Prototype
                     logSerializeViewRead = true;
                 }
                 //Network player, receive data
-                Vector3 posReceived = (Vector3)stream.ReceiveNext();
-
-                currentPosition = posReceived;
+                currentPosition = (Vector3)stream.ReceiveNext();
                 bool tempAiming = false;
                 if (animator.enabled)
                 {
@@ -704,7 +699,7 @@ namespace Prototype
             }
         }
 
-        // Its statistics count under the first commit's rule: never a bot, and only the view this client owns online
+        // Its statistics count: never a bot, and only the view this client owns online
         private bool CountsStatistics
         {
             get
@@ -839,7 +834,7 @@ namespace Prototype
                 Destroy(MEM.gameObject);
             }
 
-            GameObject equipment = Instantiate(Resources.Load("SpecialEquipment/" + special) as GameObject, RotationPivot.position, RotationPivot.rotation) as GameObject;
+            GameObject equipment = Instantiate(Resources.Load("SpecialEquipment/" + special) as GameObject, RotationPivot.position, RotationPivot.rotation);
             equipment.transform.parent = RotationPivot;
             equipment.transform.localScale = new Vector3(1f, 1f, 1f);
 

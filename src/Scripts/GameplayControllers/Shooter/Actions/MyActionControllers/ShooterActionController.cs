@@ -33,13 +33,10 @@ namespace Prototype
                             hasTarget = true;
                             Vector3 heading = col.transform.position - transform.position;
                             float dist = Vector3.Distance(col.transform.position, transform.position);
-                            float dist2 = Vector3.Distance(col.transform.position, transform.position);
                             heading.Normalize();
 
-                            float hMod = Mathf.Abs(horizontalExtraAngle * heading.x);
-                            
                             playerManager.rotationPivot.forward = heading;
-                            playerManager.myWeapon.weaponPositionPunch.forward = (((col.transform.position - playerManager.myWeapon.weaponPositionPunch.position) + Vector3.up + new Vector3(Random.value * angleAdjust * dist2, 0, 0)).normalized);
+                            playerManager.myWeapon.weaponPositionPunch.forward = (((col.transform.position - playerManager.myWeapon.weaponPositionPunch.position) + Vector3.up + new Vector3(Random.value * angleAdjust * dist, 0, 0)).normalized);
                         }
                     }
                     playerManager.Animator.SetBool("Aiming", hasTarget);
