@@ -42,13 +42,13 @@ namespace Prototype {
               pSuccessCallback();
             }
             else {
-              FB.API("me?fields=name", HttpMethod.GET, delegate(IGraphResult result2) {
-                if(!string.IsNullOrEmpty(result2.Error) || result2.Cancelled) {
-                  pFailureCallback(result2.Error + ": " + result2.RawResult);
+              FB.API("me?fields=name", HttpMethod.GET, delegate(IGraphResult graphResult) {
+                if(!string.IsNullOrEmpty(graphResult.Error) || graphResult.Cancelled) {
+                  pFailureCallback(graphResult.Error + ": " + graphResult.RawResult);
                   return;
                 }
-                facebookId = result2.ResultDictionary["id"].ToString();
-                facebookName = result2.ResultDictionary["name"].ToString();
+                facebookId = graphResult.ResultDictionary["id"].ToString();
+                facebookName = graphResult.ResultDictionary["name"].ToString();
                 pSuccessCallback();
               });
             }
@@ -114,13 +114,13 @@ namespace Prototype {
           },
           (LoginResult result) => {
             playFabId = result.PlayFabId;
-            FB.API("me?fields=name", HttpMethod.GET, delegate(IGraphResult result2) {
-              if(!string.IsNullOrEmpty(result2.Error) || result2.Cancelled) {
-                pFailureCallback(result2.Error + ": " + result2.RawResult);
+            FB.API("me?fields=name", HttpMethod.GET, delegate(IGraphResult graphResult) {
+              if(!string.IsNullOrEmpty(graphResult.Error) || graphResult.Cancelled) {
+                pFailureCallback(graphResult.Error + ": " + graphResult.RawResult);
                 return;
               }
-              facebookId = result2.ResultDictionary["id"].ToString();
-              facebookName = result2.ResultDictionary["name"].ToString();
+              facebookId = graphResult.ResultDictionary["id"].ToString();
+              facebookName = graphResult.ResultDictionary["name"].ToString();
               pSuccessCallback(facebookName);
             });
           },

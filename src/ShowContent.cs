@@ -482,8 +482,6 @@ namespace Prototype
 			{
 				if (equipments.ContainsKey(ci.ItemId) && equipments[ci.ItemId] != null)
 				{
-					var itemCodeParts = ci.ItemId.Substring(0, ci.ItemId.IndexOf("_"));
-					var itemCode = ci.ItemId.Substring(ci.ItemId.IndexOf("_") + 1);
 					GameObject newPanel = Instantiate(panel);
 					ItemPanel itemPanel = newPanel.GetComponent<ItemPanel>();
 					newPanel.transform.SetParent(itemContainer);
@@ -492,15 +490,15 @@ namespace Prototype
 					newPanel.SetActive(true);
 					itemPanel.itemImage.sprite = equipments[ci.ItemId];
 
-					var bundle = ShowContent.CatalogItemCustomData.CreateFromJSON(ci.CustomData);
+					var customData = ShowContent.CatalogItemCustomData.CreateFromJSON(ci.CustomData);
 
 					if (LeanLocalization.CurrentLanguage == "Portuguese")
 					{
-						itemPanel.nameText.text = bundle.portugueseName;
+						itemPanel.nameText.text = customData.portugueseName;
 					}
 					else
 					{
-						itemPanel.nameText.text = bundle.englishName;
+						itemPanel.nameText.text = customData.englishName;
 					}
 
 
@@ -534,9 +532,9 @@ namespace Prototype
 
 								BackToMonkeyView();
 
-								int teste = (int)CustomItem.StrToCategory(ci.ItemClass);
+								int itemCategory = (int)CustomItem.StrToCategory(ci.ItemClass);
 
-								if (teste == 1 || teste == 2)
+								if (itemCategory == (int)CustomItem.Category.Masks || itemCategory == (int)CustomItem.Category.Glasses)
 								{
 									tryingMenu[1].SetActive(false);
 									tryingMenu[2].SetActive(false);
@@ -548,7 +546,7 @@ namespace Prototype
 									}
 
 								}
-								else if (teste == 3 || teste == 4)
+								else if (itemCategory == (int)CustomItem.Category.Outfits || itemCategory == (int)CustomItem.Category.Armor)
 								{
 									tryingMenu[3].SetActive(false);
 									tryingMenu[4].SetActive(false);
@@ -559,7 +557,7 @@ namespace Prototype
 										AssignItem(BackendFacade.Instance.inventoryManager.equippedItems[InventoryManager.SlotId.body],false);
 									}
 
-								}else if (teste == 7) {
+								}else if (itemCategory == (int)CustomItem.Category.Special) {
 									//caso tenha removido um item especial, volta para o padrao
 									foreach (GameObject obj in tryingMenu) {
 										obj.SetActive (false);
@@ -717,19 +715,19 @@ namespace Prototype
 									buyPanel.SetActive(false);
 								}
 
-								int teste = (int)CustomItem.StrToCategory(ci.ItemClass);
+								int itemCategory = (int)CustomItem.StrToCategory(ci.ItemClass);
 
 								//Remove os preços
-								if (teste == 1 || teste == 2)
+								if (itemCategory == (int)CustomItem.Category.Masks || itemCategory == (int)CustomItem.Category.Glasses)
 								{
 									tryingMenu[1].SetActive(false);
 									tryingMenu[2].SetActive(false);
 								}
-								else if (teste == 3 || teste == 4)
+								else if (itemCategory == (int)CustomItem.Category.Outfits || itemCategory == (int)CustomItem.Category.Armor)
 								{
 									tryingMenu[3].SetActive(false);
 									tryingMenu[4].SetActive(false);
-								} else if (teste == 7) 
+								} else if (itemCategory == (int)CustomItem.Category.Special) 
 								{
 									foreach (GameObject obj in tryingMenu) {
 										obj.SetActive (false);
@@ -781,7 +779,7 @@ namespace Prototype
 							ciTrying[(int)InventoryManager.StrToSlotId(ci.ItemId.Split('_')[0])-1] = ci;
 
 							//para os casos de apenas 1 celula
-							int teste = (int)CustomItem.StrToCategory(ci.ItemClass);
+							int itemCategory = (int)CustomItem.StrToCategory(ci.ItemClass);
 							GameObject priceMenu;
 
 							//calcula o preço para comprar o que resta
@@ -800,16 +798,16 @@ namespace Prototype
 							}
 
 							//Fecha os menus de preços atuais
-							if (teste == 1 || teste == 2)
+							if (itemCategory == (int)CustomItem.Category.Masks || itemCategory == (int)CustomItem.Category.Glasses)
 							{
 								tryingMenu[1].SetActive(false);
 								tryingMenu[2].SetActive(false);
 							}
-							else if (teste == 3 || teste == 4)
+							else if (itemCategory == (int)CustomItem.Category.Outfits || itemCategory == (int)CustomItem.Category.Armor)
 							{
 								tryingMenu[3].SetActive(false);
 								tryingMenu[4].SetActive(false);
-							} else if (teste == 7) {
+							} else if (itemCategory == (int)CustomItem.Category.Special) {
 								foreach (GameObject obj in tryingMenu) {
 									obj.SetActive (false);
 								}
@@ -817,7 +815,7 @@ namespace Prototype
 
 							tryingMenu[7].SetActive(false);
 
-							priceMenu = tryingMenu[teste];
+							priceMenu = tryingMenu[itemCategory];
 
 							priceMenu.SetActive(true);
 							priceMenu.transform.GetChild(0).GetComponentInChildren<Text>().text = ci.VirtualCurrencyPrices.GetValueOrDefault("CO").ToString();

@@ -167,7 +167,7 @@ namespace Prototype
 						botBehaviourState--;
 					}
 					botRotation = Quaternion.LookRotation(botTarget.position - transform.position, Vector3.up);
-					bool tooClose = Vector3.Distance(transform.position, botTarget.position) > attackRange + 0.4f;
+					bool tooFar = Vector3.Distance(transform.position, botTarget.position) > attackRange + 0.4f;
 
 					playerManager.rotationPivot.rotation = Quaternion.Lerp(playerManager.rotationPivot.rotation, botRotation, (Time.time + botMoveInterval - botTimer));
 					if (playerManager.animator.isInitialized)
@@ -175,7 +175,7 @@ namespace Prototype
 						playerManager.animator.SetBool("isRunning", true);
 						playerManager.BodyAnimator.SetBool("isRunning", true);
 					}
-					if (tooClose)
+					if (tooFar)
 					{
 						playerManager.CharacterController.Move(playerManager.rotationPivot.forward * playerManager.moveSpeed * Time.deltaTime);
 					}
@@ -188,7 +188,7 @@ namespace Prototype
 					{
 						playerManager.myWeapon.Shot();
 						attackTimer = Time.time + attackDuration;
-						if (!tooClose)
+						if (!tooFar)
 						{
 							randomDir = Random.value * 2 - 1;
 							randomDir = randomDir > 0 && randomDir < 0.5f ? 0.5f : randomDir;

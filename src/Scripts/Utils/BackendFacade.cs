@@ -1,7 +1,6 @@
 using Lean.Localization;
 using PlayFab;
 using PlayFab.ClientModels;
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
@@ -71,7 +70,7 @@ public class BackendFacade : MonoBehaviour
 			Log("BackendFacade.Awake", "Criando instância.");
 			instance			= this;										// store singleton
 			DontDestroyOnLoad(gameObject);									// make persistent across scenes
-			loginManager.FacebookInit(new Action(Init));					// initialize FB first, and wait for callbacks to init the plugin
+			loginManager.FacebookInit(Init);					// initialize FB first, and wait for callbacks to init the plugin
 		}
 		else
 		{
@@ -164,7 +163,7 @@ public class BackendFacade : MonoBehaviour
 
 					AutoLoginOk(); 
 				},
-				(string error1) => { Log("BackendFacade.AutoLogin", "erro no login com playfab: " + error1); AutoLoginError(error1); }
+				(string error) => { Log("BackendFacade.AutoLogin", "erro no login com playfab: " + error); AutoLoginError(error); }
 			);
 		}
 		else
@@ -305,11 +304,11 @@ public class BackendFacade : MonoBehaviour
 					{	LockScreen(true, "Baixando dados do jogador..."); }
 					else
 					{	LockScreen(true, "Downloading player data..."); }
-				}, (PlayFabError result) => {
+				}, (PlayFabError error) => {
 					if(LeanLocalization.CurrentLanguage == "Portuguese")
-					{	ShowInfo("Erro ao logar no PlayFab usando Facebook.\n" + result.Error + ": " + result.ErrorMessage + ", " + result.ErrorDetails);}
+					{	ShowInfo("Erro ao logar no PlayFab usando Facebook.\n" + error.Error + ": " + error.ErrorMessage + ", " + error.ErrorDetails);}
 					else
-					{	ShowInfo("Error logging into PlayFab using Facebook.\n" + result.Error + ": " + result.ErrorMessage + ", " + result.ErrorDetails); }
+					{	ShowInfo("Error logging into PlayFab using Facebook.\n" + error.Error + ": " + error.ErrorMessage + ", " + error.ErrorDetails); }
 
 					UpdateLoginGUI();
 					LockScreen(false, string.Empty);
@@ -366,8 +365,8 @@ public class BackendFacade : MonoBehaviour
 					ShowInfo("Vínculo: Logado no PlayFab com sucesso usando Facebook.");
 					UpdateLoginGUI();
 					LockScreen(true, "Baixando dados do jogador...");
-				}, (PlayFabError result) => {
-					ShowInfo("Vínculo: Erro ao logar no PlayFab usando Facebook.\n" + result.Error + ": " + result.ErrorMessage + ", " + result.ErrorDetails);
+				}, (PlayFabError error) => {
+					ShowInfo("Vínculo: Erro ao logar no PlayFab usando Facebook.\n" + error.Error + ": " + error.ErrorMessage + ", " + error.ErrorDetails);
 					UpdateLoginGUI();
 					LockScreen(false, string.Empty);
 				});

@@ -54,9 +54,9 @@ public class StartMenuManager : MonoBehaviour
 
         if (!BackendFacade.Instance.loginManager.IsPlayFabLoggedIn())
         {
-            foreach (GameObject gameObject in forbiddenObjectsOffline)
+            foreach (GameObject obj in forbiddenObjectsOffline)
             {
-                gameObject.SetActive(false);
+                obj.SetActive(false);
             }
         }
 
@@ -359,7 +359,7 @@ public class StartMenuManager : MonoBehaviour
                 BackendFacade.Instance.Log("BackendFacade.AutoLogin", "playfab linkado com facebook");
                 BackendFacade.Instance.inventoryManager.AddCurrencyToServer(InventoryManager.CurrencyId.CO, 500);
                 BackendFacade.Instance.AutoLoginOk();
-            }, (string error2) =>
+            }, (string error) =>
             {
                 BackendFacade.Instance.Log("BackendFacade.AutoLogin", "erro no link do playfab com facebook");
                 player.GetComponent<LocalActionController>().enabled = true;

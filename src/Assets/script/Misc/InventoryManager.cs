@@ -496,10 +496,10 @@ namespace Prototype
                 }
                 var statisticRequest = new GetPlayerStatisticsRequest();
                 statisticRequest.StatisticNames = new List<string> { "xp", "kills", "killsWeekly", "level", "raceWins", "targetGameWins", "rumbleWins", "acidDeaths", "laserDeaths", "shotDeaths", "itensAcquired", "shotsFired", "shotsHit", "shotsTaken", "distanceWalked", "playTime", "trapsActivated", "trapsTriggered", "weaponChanges", "healthRefills", "timesTeleported", "averagePing" };
-                PlayFabClientAPI.GetPlayerStatistics(statisticRequest, (result2) =>
+                PlayFabClientAPI.GetPlayerStatistics(statisticRequest, (statisticsResult) =>
                 {
                     BackendFacade.Instance.Log("InventoryManager.LoadPlayfabPlayerData", "Estatísticas obtidas do backend.");
-                    foreach (var stat in result2.Statistics)
+                    foreach (var stat in statisticsResult.Statistics)
                     {
                         if (stat.StatisticName == "xp")
                         {
@@ -614,7 +614,7 @@ namespace Prototype
         private void LocalLoad(Action callbackAfterLoad = null)
         {
             favName = PlayerPrefs.GetString("favName", "Zefir");
-            weaponId = (PlayerManagerBase.WeaponType) PlayerPrefs.GetInt("weaponId", 1);
+            weaponId = (PlayerManagerBase.WeaponType) PlayerPrefs.GetInt("weaponId", (int)PlayerManagerBase.WeaponType.Punch);
             playerLevel = PlayerPrefs.GetInt("playerLevel", 1);
             playerKills = PlayerPrefs.GetInt("playerKills", 0);
             killsWeekly = PlayerPrefs.GetInt("killsWeekly", 0);
