@@ -12,7 +12,7 @@ using W = Prototype.PlayerManagerBase.WeaponType;
 
 namespace Prototype.Tests
 {
-    // Issue 5, jobs 6-10 in the arena of ArenaScene: hazards, offline bots, the tutorial, the debug panel, HUD helpers.
+    // In the arena of ArenaScene: hazards, offline bots, the tutorial, the debug panel, HUD helpers.
     public class ArenaHazardTests : GameTest
     {
         static InventoryManager Inv => BackendFacade.Instance.inventoryManager;
@@ -86,7 +86,7 @@ namespace Prototype.Tests
             return pad;
         }
 
-        // Job 6: hazards.
+        // Hazards.
 
         [Fact]
         public void Trap_TheFirstMonkeyArmsItAndTheNextIsSpikedForHalfItsLifeAndHeldTwoSeconds()
@@ -209,7 +209,7 @@ namespace Prototype.Tests
             Assert.Equal(pipe.destination, me.transform.position);
         }
 
-        // Job 7: offline bots.
+        // Offline bots.
 
         [Fact]
         public void OfflineBots_FourComeFromThePoolAtOnceThenOneEverySixSecondsUpToNine_ADeadOneIsReused()
@@ -323,7 +323,7 @@ namespace Prototype.Tests
             }
         }
 
-        // Job 8: the tutorial.
+        // The tutorial.
 
         static void Tutorial()
         {
@@ -460,7 +460,7 @@ namespace Prototype.Tests
             Assert.True(Game.weaponRandomizer.activeSelf);
         }
 
-        // Job 9: the debug panel (F10).
+        // The debug panel (F10).
 
         static DebugPanel Panel()
         {
@@ -554,7 +554,7 @@ namespace Prototype.Tests
             Assert.Equal("Shop", Scene);
         }
 
-        // Job 10: HUD helpers.
+        // HUD helpers.
 
         [Fact]
         public void LifeBarsAndNamesFloatOverEachMonkeyOnScreen_ThePingShowsOnline()

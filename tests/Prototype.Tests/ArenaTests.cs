@@ -11,7 +11,7 @@ using W = Prototype.PlayerManagerBase.WeaponType;
 
 namespace Prototype.Tests
 {
-    // Issue 5, jobs 1-5: the arena ("05") from ArenaScene: start, moving and shooting, death, brains, pickups.
+    // The arena ("05") from ArenaScene: start, moving and shooting, death, brains, pickups.
     public class ArenaTests : GameTest
     {
         static InventoryManager Inv => BackendFacade.Instance.inventoryManager;
@@ -35,7 +35,7 @@ namespace Prototype.Tests
             Engine.Step();
         }
 
-        // Job 1: arena start.
+        // Arena start.
 
         [Fact]
         public void NormalStart_TheWeaponRollStartsTheGameWithThePlayerOnTheArenaRing()
@@ -184,7 +184,7 @@ namespace Prototype.Tests
             Assert.True(Application.QuitCalled);
         }
 
-        // Job 2: move, aim and shoot.
+        // Move, aim and shoot.
 
         [Fact]
         public void StickMovesAndTurns_AimDrawsTheWeapon_ReleaseShootsAndHurtsTheMonkeyInFront()
@@ -264,7 +264,7 @@ namespace Prototype.Tests
             Assert.Equal(100, attacker.playerLife);
         }
 
-        // Job 3: death and the respawn screen.
+        // Death and the respawn screen.
 
         [Fact]
         public void KilledByAMonkey_TheRespawnScreenShowsThisLifesKillsAndRewards_PlayRespawns()
@@ -315,7 +315,7 @@ namespace Prototype.Tests
             Assert.Equal(ConnectionState.Disconnected, PhotonNetwork.connectionState);
         }
 
-        // Job 4: brains.
+        // Brains.
 
         [Fact]
         public void BrainsOrbitTheirCollector_DeathDropsThemForAnotherMonkeyToCollect()
@@ -383,7 +383,7 @@ namespace Prototype.Tests
             Assert.Equal(new Vector3(1000f, 1000f, 0f), brain.transform.position);
         }
 
-        // Job 5: pickups.
+        // Pickups.
 
         static UtilityManager NewPad(UtilityManager.UtilityMode mode, W weapon)
         {

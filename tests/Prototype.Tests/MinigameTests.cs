@@ -12,7 +12,7 @@ using Object = UnityEngine.Object;
 
 namespace Prototype.Tests
 {
-    // Issue 7: the minigames, entered from the menu through "05LaunchScene" as the room's first player: Monkey Race,
+    // The minigames, entered from the menu through "05LaunchScene" as the room's first player: Monkey Race,
     // Target Shooting and Monkey Rumble; their scenes and prefabs are laid out at the end, with blank placeholder art.
     public class MinigameTests : GameTest
     {
@@ -42,7 +42,7 @@ namespace Prototype.Tests
             CrossPlatformInputManager.SetAxis("Vertical" + suffix, v);
         }
 
-        // Job 1: Monkey Race. The player stops after a run; the bot, round the crate in its lane, crosses first.
+        // Monkey Race. The player stops after a run; the bot, round the crate in its lane, crosses first.
         [Fact]
         public void Race_BotAfter10s_CountdownOpensTheGate_FirstAcrossWins()
         {
@@ -183,7 +183,7 @@ namespace Prototype.Tests
             Assert.Equal(0f, box.transform.position.x, 0);
         }
 
-        // Job 2: Target Shooting. The targets fly past the player only, out of the bot's reach.
+        // Target Shooting. The targets fly past the player only, out of the bot's reach.
         [Fact]
         public void Shooting_CountdownStartsTheTargets_ShotsTakeThem_TenKillsWin()
         {
@@ -210,7 +210,7 @@ namespace Prototype.Tests
             Assert.False(me.GetComponent<ShooterActionController>().enabled);
         }
 
-        // Job 3: Monkey Rumble, with three other players' monkeys in a row in front of the player's.
+        // Monkey Rumble, with three other players' monkeys in a row in front of the player's.
         [Fact]
         public void Rumble_AShotShovesAnother_TheLastStandingWins()
         {

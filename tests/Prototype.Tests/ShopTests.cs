@@ -13,7 +13,7 @@ using C = CustomItem.Category;
 
 namespace Prototype.Tests
 {
-    // Issue 6: the shop scene ("Shop": ShopManager, ShowContent, ItemPanel, MonkeyEquipmentManager) over a catalog put
+    // The shop scene ("Shop": ShopManager, ShowContent, ItemPanel, MonkeyEquipmentManager) over a catalog put
     // into the PlayFab stand-in; the scene is built here as the editor would have laid it out.
     public class ShopTests : GameTest
     {
@@ -127,7 +127,7 @@ namespace Prototype.Tests
             Engine.Run(0.2f);
         }
 
-        // Job 1: the catalog.
+        // The catalog.
 
         [Fact]
         public void ACategoryListsItsItemsByPromotionGemPriceWithPricesOrWear()
@@ -169,7 +169,7 @@ namespace Prototype.Tests
             Assert.Equal(("Face1", "0", "3", "3"), (Worn(Monkey.faceSlot), Shop.bundlePurchaseCoins.text, Shop.bundlePurchaseGems.text, Shop.tryingMenu[1].transform.GetChild(1).GetComponent<Text>().text));
         }
 
-        // Job 2: try and buy.
+        // Try and buy.
 
         [Fact]
         public void TriedItemsDressTheMonkeyAndTheBundleBuysThemAllWithCoins()
@@ -229,7 +229,7 @@ namespace Prototype.Tests
             Assert.Equal(("10", "Monkey0", "Face1"), (Shop.bundlePurchaseCoins.text, Model, Worn(Monkey.faceSlot)));
         }
 
-        // Job 3: wear and remove owned items.
+        // Wear and remove owned items.
 
         [Fact]
         public void WearingAnOwnedBodyBringsItsModelAndRemovingItTakesBoth()
@@ -252,7 +252,7 @@ namespace Prototype.Tests
             Assert.Equal(("Monkey5", "Head0", "Body0"), (Model, Worn(Monkey.headSlot), Worn(Monkey.bodySlot)));
         }
 
-        // Job 4: assembling the monkey.
+        // Assembling the monkey.
 
         [Fact]
         public void AssemblyPutsEachEquippedModelInItsSlotsAndTheLifeBarOnTheHead()

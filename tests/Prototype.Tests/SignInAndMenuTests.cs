@@ -12,7 +12,7 @@ using Slot = Prototype.InventoryManager.SlotId;
 
 namespace Prototype.Tests
 {
-    // Issue 4: sign-in (BackendFacade, LoginManager), player data (InventoryManager) and the menu (StartMenuManager),
+    // Sign-in (BackendFacade, LoginManager), player data (InventoryManager) and the menu (StartMenuManager),
     // from the login scene of example/Scenes.cs.
     public class SignInAndMenuTests : GameTest
     {
@@ -66,7 +66,7 @@ namespace Prototype.Tests
             Engine.Step();
         }
 
-        // Job 1: start-up and sign-in.
+        // Start-up and sign-in.
 
         [Fact]
         public void StartSignsInAnonymouslyWithANewInstallIdAndOpensTheMenu()
@@ -146,7 +146,7 @@ namespace Prototype.Tests
             Assert.Same(account, PlayFabHost.LoggedIn);
         }
 
-        // Job 2: the login scene's buttons.
+        // The login scene's buttons.
 
         [Fact]
         public void LoginButtonsSignInWithTheInstallIdOrReportTheError()
@@ -242,7 +242,7 @@ namespace Prototype.Tests
             Assert.False(FB.IsLoggedIn);
         }
 
-        // Job 3: player data.
+        // Player data.
 
         [Fact]
         public void AReturningPlayersDataIsLoadedFromPlayFab()
@@ -309,7 +309,7 @@ namespace Prototype.Tests
             Assert.Equal("0,0,0,0,0,0,0", Slots());
         }
 
-        // Job 4: the menu.
+        // The menu.
 
         [Fact]
         public void TheMenuPlacesAndShowsANewPlayerAndStartsTheTutorial()
@@ -342,7 +342,7 @@ namespace Prototype.Tests
             Assert.Equal((750, 150, 3), (account.Currencies["CO"], account.Currencies["GE"], account.Statistics["level"]));
         }
 
-        // Job 5: name editing.
+        // Name editing.
 
         [Fact]
         public void SaveNameKeepsANonEmptyNameLocallyAndOnPlayFab()
@@ -360,7 +360,7 @@ namespace Prototype.Tests
             Assert.Equal(new[] { "Kong", "Kong", "Kong", "Kong" }, new[] { Menu.playerNameUI.text, PhotonNetwork.playerName, PlayerPrefs.GetString("favName"), PlayFabHost.LoggedIn.Data["favName"] });
         }
 
-        // Job 6: the statistics panel.
+        // The statistics panel.
 
         [Fact]
         public void StatisticsPanelShowsItemsOfTheCatalogPlayTimeAndDistance()
@@ -386,7 +386,7 @@ namespace Prototype.Tests
             Assert.False(info.gameObject.activeSelf);
         }
 
-        // Job 7: leaderboards.
+        // Leaderboards.
 
         [Fact]
         public void LeaderboardsListRowsInTurnColoursWithTheOwnRowHighlighted()
@@ -437,7 +437,7 @@ namespace Prototype.Tests
             Assert.Equal((2, 2), (loads, errors));
         }
 
-        // Job 8: Facebook from the menu.
+        // Facebook from the menu.
 
         [Fact]
         public void FacebookLoginFromTheMenuLinksTheAccountAndPays500Coins()
@@ -489,7 +489,7 @@ namespace Prototype.Tests
             Assert.True(Controls && Shown("FacebookLogin"));
         }
 
-        // Job 9: the menu's other buttons.
+        // The menu's other buttons.
 
         [Fact]
         public void MenuButtonsUpdateTheHudSelectTheWeaponAndLeave()
@@ -532,7 +532,7 @@ namespace Prototype.Tests
             Assert.Equal(("05LaunchScene", "Zefir"), (Scene, PhotonNetwork.playerName));
         }
 
-        // Job 10: portals and scene changes.
+        // Portals and scene changes.
 
         [Fact]
         public void TheMenuMonkeyIdlesAfterTenSecondsWithoutInputAndMovingEndsIt()
